@@ -457,7 +457,7 @@ namespace FISIMPL
                     Log.WriteLineVerbose(e.Msg);
                     break;
 
-                case FISDeviceLogCategory.Warn:
+                case FISDeviceLogCategory.Warning:
                     Log.WriteLineWarn(e.Msg);
                     break;
 

@@ -83,7 +83,7 @@ namespace FISIMPL
                 }
 
                 bool useHostVideo = true;
-                if (FISIMPL.Platform == FISPlatform.MacOs)
+                if (FISIMPL.Platform == FISPlatform.Mac)
                 {
                     useHostVideo = false;
                 }

@@ -6,14 +6,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Vinno.IUS.Common.Log;
-using Vinno.vCloud.Common.FIS.vStation;
+using Alsaren.IUS.Common.Log;
+using Alsaren.vCloud.Common.FIS.vStation;
 
 namespace FISIMPL
 {
     internal class VStationService : IVStationService
     {
-        Vinno.vCloud.Common.FIS.vStation.IvStation _vStation;
+        Alsaren.vCloud.Common.FIS.vStation.IvStation _vStation;
 
         public event EventHandler<FISVidDataChangedEventArgs> vStationVidDataChanged;
 
@@ -23,7 +23,7 @@ namespace FISIMPL
             {
                 if (this._vStation == null)
                 {
-                    this._vStation = new Vinno.vCloud.Common.FIS.vStation.vStation(ipAddress, port, timeout, UltrasoundMachineInfo.FISFolder);
+                    this._vStation = new Alsaren.vCloud.Common.FIS.vStation.vStation(ipAddress, port, timeout, FISIMPL.UltrasoundMachineInfo.FISFolder);
                     this._vStation.vStationVidDataChanged += this.OnvStationVidDataChanged;
                 }
                 else
@@ -56,7 +56,7 @@ namespace FISIMPL
             }
         }
 
-        private void OnvStationVidDataChanged(object sender, Vinno.vCloud.Common.FIS.vStation.vStationVidDataChangedEventArgs e)
+        private void OnvStationVidDataChanged(object sender, Alsaren.vCloud.Common.FIS.vStation.vStationVidDataChangedEventArgs e)
         {
             try
             {
@@ -90,14 +90,14 @@ namespace FISIMPL
                     Logger.WriteLineError("Reupload files error: vStation is null");
                     return;
                 }
-                IEnumerable<Vinno.vCloud.Common.FIS.vStation.vStationVidData> vStationVidDatas = this._vStation.GetvStationVidDatas(); ;
-                List<Vinno.vCloud.Common.FIS.vStation.vStationVidData> vidDatas = new List<Vinno.vCloud.Common.FIS.vStation.vStationVidData>();
+                IEnumerable<Alsaren.vCloud.Common.FIS.vStation.vStationVidData> vStationVidDatas = this._vStation.GetvStationVidDatas(); ;
+                List<Alsaren.vCloud.Common.FIS.vStation.vStationVidData> vidDatas = new List<Alsaren.vCloud.Common.FIS.vStation.vStationVidData>();
                 foreach (var filePath in filePathList)
                 {
-                    Vinno.vCloud.Common.FIS.vStation.vStationVidData vidData = vStationVidDatas.FirstOrDefault(x => string.Compare(x.VidFilePath, filePath, StringComparison.OrdinalIgnoreCase) == 0);
+                    Alsaren.vCloud.Common.FIS.vStation.vStationVidData vidData = vStationVidDatas.FirstOrDefault(x => string.Compare(x.VidFilePath, filePath, StringComparison.OrdinalIgnoreCase) == 0);
                     if (vidData != null)
                     {
-                        vidData.ForceUpdateStatus(Vinno.vCloud.Common.FIS.Remedicals.UploadStatus.Prepared);
+                        vidData.ForceUpdateStatus(Alsaren.vCloud.Common.FIS.Remedicals.UploadStatus.Prepared);
                         if(!vidDatas.Contains(vidData))
                         {
                             vidDatas.Add(vidData);
@@ -126,8 +126,8 @@ namespace FISIMPL
                     Logger.WriteLineError("DeletevStationData error: vStation is null");
                     return;
                 }
-                IEnumerable<Vinno.vCloud.Common.FIS.vStation.vStationVidData> vStationVidDatas = this._vStation.GetvStationVidDatas();
-                Vinno.vCloud.Common.FIS.vStation.vStationVidData vidData = vStationVidDatas.FirstOrDefault(x => string.Compare(x.VidFilePath, filePath, StringComparison.OrdinalIgnoreCase) == 0);
+                IEnumerable<Alsaren.vCloud.Common.FIS.vStation.vStationVidData> vStationVidDatas = this._vStation.GetvStationVidDatas();
+                Alsaren.vCloud.Common.FIS.vStation.vStationVidData vidData = vStationVidDatas.FirstOrDefault(x => string.Compare(x.VidFilePath, filePath, StringComparison.OrdinalIgnoreCase) == 0);
                 if (vidData != null)
                 {
                     vidData.Delete();
@@ -166,12 +166,12 @@ namespace FISIMPL
                     Logger.WriteLineError("Upload files error: vStation is null");
                     return;
                 }
-                List<Vinno.vCloud.Common.FIS.vStation.vStationVidData> vidDatas = new List<Vinno.vCloud.Common.FIS.vStation.vStationVidData>();
+                List<Alsaren.vCloud.Common.FIS.vStation.vStationVidData> vidDatas = new List<Alsaren.vCloud.Common.FIS.vStation.vStationVidData>();
                 foreach (var filePath in filePathList)
                 {
                     if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
                     {
-                        Vinno.vCloud.Common.FIS.vStation.vStationVidData vidData = this._vStation.CreatevStationVidData(filePath, Vinno.vCloud.Common.FIS.Remedicals.UploadStatus.Created);
+                        Alsaren.vCloud.Common.FIS.vStation.vStationVidData vidData = this._vStation.CreatevStationVidData(filePath, Alsaren.vCloud.Common.FIS.Remedicals.UploadStatus.Created);
                         vidDatas.Add(vidData);
                     }
                 }

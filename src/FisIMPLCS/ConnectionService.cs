@@ -379,8 +379,8 @@ namespace FISIMPL
 
                 switch (FISIMPL.Platform)
                 {
-                    case FISPlatform.WinX64:
-                    case FISPlatform.MacOS:
+                    case FISPlatform.Windows:
+                    case FISPlatform.WindowsHost:
                         {
                             var liveVideoService = (LiveVideoServiceForWindows)FISIMPL.GetService<ILiveVideoService>();
                             liveVideoService.Update(_vCloudTerminal);
@@ -408,8 +408,8 @@ namespace FISIMPL
                 upgraderService.UpdateV2(_vCloudTerminalV2);
                 switch (FISIMPL.Platform)
                 {
-                    case FISPlatform.WinX64:
-                    case FISPlatform.MacOS:
+                    case FISPlatform.Windows:
+                    case FISPlatform.WindowsHost:
                     {
                         var liveVideoService = (LiveVideoServiceForWindows) FISIMPL.GetService<ILiveVideoService>();
                         liveVideoService.UpdateV2(_vCloudTerminalV2);

@@ -623,7 +623,7 @@ namespace FISIMPL
 
 		private void CreateNewPipeClient(string id)
 		{
-			PipeClient pipeClient = new PipeClient("PipeFromEXEToUltraForVid_" + id, FISIMPL.Platform == FISPlatform.Linux);
+			PipeClient pipeClient = new PipeClient("PipeFromEXEToUltraForVid_" + id, FISIMPL.Platform == FISPlatform.Mac);
 			if (!this._pipeClientList.TryAdd(id, pipeClient))
 			{
 				throw new Exception("Try Add Pipe Client " + pipeClient.PipeName + " Error");

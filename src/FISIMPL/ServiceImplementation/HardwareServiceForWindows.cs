@@ -7,12 +7,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
-using Vinno.IUS.Common.Log;
-using Vinno.vCloud.FIS.CrossPlatform.Common;
-using Vinno.vCloud.FIS.CrossPlatform.Common.Enum;
-using Vinno.vCloud.FIS.CrossPlatform.Common.Hardware;
-using Vinno.vCloud.FIS.CrossPlatform.Common.Hardware.Interface;
-using Vinno.vCloud.FIS.CrossPlatform.Common.LiveVideo;
+using Alsaren.IUS.Common.Log;
+using Alsaren.vCloud.FIS.CrossPlatform.Common;
+using Alsaren.vCloud.FIS.CrossPlatform.Common.Enum;
+using Alsaren.vCloud.FIS.CrossPlatform.Common.Hardware;
+using Alsaren.vCloud.FIS.CrossPlatform.Common.Hardware.Interface;
+using Alsaren.vCloud.FIS.CrossPlatform.Common.LiveVideo;
 
 namespace FISIMPL
 {
@@ -44,7 +44,7 @@ namespace FISIMPL
 
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
-                    _cameraPreviewPipeClient = new FISLib.PipeClient("PipeForHardwareCameraPreview",FISIMPL.Platform==FISPlatform.Mac_only);
+                    _cameraPreviewPipeClient = new FISLib.PipeClient("PipeForHardwareCameraPreview",FISIMPL.Platform==FISPlatform.Mac);
                     _cameraPreviewPipeClient.LogMsgThrow += OnLogMsgThrow;
                     _cameraPreviewPipeClient.Start();
                 }

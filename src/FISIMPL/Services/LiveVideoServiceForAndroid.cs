@@ -5,10 +5,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Vinno.vCloud.Common.FIS;
-using Vinno.vCloud.Common.FIS.LiveVideos;
-using Vinno.vCloud.FIS.CrossPlatform.Common.LiveVideo;
-using Vinno.IUS.Common.Log;
+using Alsaren.vCloud.Common.FIS;
+using Alsaren.vCloud.Common.FIS.LiveVideos;
+using Alsaren.vCloud.FIS.CrossPlatform.Common.LiveVideo;
+using Alsaren.IUS.Common.Log;
 using FISLib.Notification;
 
 namespace FISIMPL
@@ -217,7 +217,7 @@ namespace FISIMPL
         {
             try
             {
-                ILiveVideo newLiveVideoFeature = vcloudTerminal?.GetFeature<ILiveVideo>(TerminalFeatureType.LiveVideoFeature);
+                ILiveVideo newLiveVideoFeature = vcloudTerminal?.GetFeature<ILiveVideo>(TerminalFeatureType.LiveVideo);
                 if (newLiveVideoFeature != _liveVideo)
                 {
                     if (_liveVideo != null)
@@ -271,7 +271,7 @@ namespace FISIMPL
         {
             try
             {
-                ILiveVideoV2 newLiveVideoV2Feature = vcloudTerminalV2?.GetFeature<ILiveVideoV2>(TerminalFeatureType.LiveVideoFeature);
+                ILiveVideoV2 newLiveVideoV2Feature = vcloudTerminalV2?.GetFeature<ILiveVideoV2>(TerminalFeatureType.LiveVideo);
                 if (newLiveVideoV2Feature != _liveVideoV2)
                 {
                     if (_liveVideoV2 != null)

@@ -69,7 +69,7 @@ namespace FISIMPL
 
                         if (FISIMPL.IsRunningJsonRpcMode)
                         {
-                            _pipeClient = new PipeClient("PipeForLiveVideoCameraPreviewImage", FISIMPL.Platform == FISPlatform.MacOS);
+                            _pipeClient = new PipeClient("PipeForLiveVideoCameraPreviewImage", FISIMPL.Platform == FISPlatform.Mac);
                             _pipeClient.LogMsgThrow += OnLogMsgThrow;
                             _pipeClient.Start();
                             _pipeServer = new PipeServer("PipeForLiveVideoUltrasoundImage");
@@ -128,7 +128,7 @@ namespace FISIMPL
 
                         if (FISIMPL.IsRunningJsonRpcMode)
                         {
-                            _pipeClient = new PipeClient("PipeForLiveVideoCameraPreviewImage", FISIMPL.Platform == FISPlatform.MacOS);
+                            _pipeClient = new PipeClient("PipeForLiveVideoCameraPreviewImage", FISIMPL.Platform == FISPlatform.Mac);
                             _pipeClient.LogMsgThrow += OnLogMsgThrow;
                             _pipeClient.Start();
                             _pipeServer = new PipeServer("PipeForLiveVideoUltrasoundImage");

@@ -321,7 +321,7 @@ namespace FISIMPL
                 case FISDeviceLogCategory.Error:
                     Logger.WriteLineError(e.Msg);
                     break;
-                case FISDeviceLogCategory.Warn:
+                case FISDeviceLogCategory.Warning:
                     Logger.WriteLineWarn(e.Msg);
                     break;
                 case FISDeviceLogCategory.Verbose:

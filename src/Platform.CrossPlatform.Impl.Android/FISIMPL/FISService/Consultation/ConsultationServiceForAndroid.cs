@@ -14,7 +14,7 @@ using Alsaren.vCloud.Common.FIS.Remedicals;
 using Alsaren.vCloud.FIS.CrossPlatform.Common;
 using Alsaren.vCloud.FIS.CrossPlatform.Common.LiveVideo;
 using Alsaren.vCloud.Protocol.Infrastructures;
-using NotificationSender = FISLib.Notification.NotificationSender;
+using NotificationSender = FISIMPL.NotificationSender;
 using vCloudConsultation = Alsaren.vCloud.Common.FIS.Consultation;
 using vCloudRemedicals = Alsaren.vCloud.Common.FIS.Remedicals;
 

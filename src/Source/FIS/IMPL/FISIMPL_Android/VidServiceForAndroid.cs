@@ -6,9 +6,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Vinno.IUS.Common.Log;
-using Vinno.vCloud.Common.Vid2;
-using static Vinno.vCloud.Common.Vid2.VidConstants;
+using Alsaren.IUS.Common.Log;
+using Alsaren.vCloud.Common.Vid2;
+using static Alsaren.vCloud.Common.Vid2.VidConstants;
 
 namespace FISIMPL
 {
@@ -19,10 +19,10 @@ namespace FISIMPL
     class VidServiceForAndroid : IVidService
     {
         #region Private Fields
-        const string _stringVinnoImageData = nameof(VinnoImageData);
-        const string _stringVinnoCameraExtendedData = nameof(VinnoCameraExtendedData);
-        readonly ConcurrentDictionary<string, VinnoImageData> _vinnoImageDataList;
-        readonly ConcurrentDictionary<string, VinnoCameraExtendedData> _vinnoCameraExtendedDataList;
+        const string _stringVinnoImageData = nameof(AlsarenImageData);
+        const string _stringVinnoCameraExtendedData = nameof(AlsarenCameraExtendedData);
+        readonly ConcurrentDictionary<string, AlsarenImageData> _vinnoImageDataList;
+        readonly ConcurrentDictionary<string, AlsarenCameraExtendedData> _vinnoCameraExtendedDataList;
         readonly ConcurrentDictionary<string, FileTransferReader> _fileReaderList;
         readonly ConcurrentDictionary<string, FileTransferWriter> _fileWriterList;
         readonly ConcurrentDictionary<string, ConcurrentStack<byte[]>> _fileReaderReceiveCache;
@@ -37,8 +37,8 @@ namespace FISIMPL
         {
             try
             {
-                _vinnoImageDataList = new ConcurrentDictionary<string, VinnoImageData>();
-                _vinnoCameraExtendedDataList = new ConcurrentDictionary<string, VinnoCameraExtendedData>();
+                _vinnoImageDataList = new ConcurrentDictionary<string, AlsarenImageData>();
+                _vinnoCameraExtendedDataList = new ConcurrentDictionary<string, AlsarenCameraExtendedData>();
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
                     _fileReaderList = new ConcurrentDictionary<string, FileTransferReader>();
@@ -78,11 +78,11 @@ namespace FISIMPL
         /// 创建一个新的VID文件对象
         /// </summary>
         /// <param name="filePath">VID文件路径</param>
-        public FISVinnoImageData CreateFISVinnoImageData(string filePath)
+        public FISAlsarenImageData CreateFISAlsarenImageData(string filePath)
         {
             try
             {
-                var vinnoImageData = new VinnoImageData(filePath, OperationMode.Write);
+                var vinnoImageData = new AlsarenImageData(filePath, OperationMode.Write);
                 if (vinnoImageData == null)
                 {
                     Logger.WriteLineError("Create Vinno Image Data Failed.");
@@ -93,7 +93,7 @@ namespace FISIMPL
                 {
                     id = $"{_stringVinnoImageData}-{Guid.NewGuid().ToString("N").ToUpper()}";
                 }
-                var fisVinnoImageData = FISConverter.ConvertVinnoImageDataToFISVinnoImageData(vinnoImageData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+                var fisVinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(vinnoImageData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
                 if (!_vinnoImageDataList.TryAdd(fisVinnoImageData.Id, vinnoImageData))
                 {
                     Logger.WriteLineError("Add Vinno Image Data To List Failed.");
@@ -148,7 +148,7 @@ namespace FISIMPL
         /// 通过VID文件路径打开VID文件
         /// </summary>
         /// <param name="filePath">VID文件路径</param>
-        public FISVinnoImageData OpenFISVinnoImageData(string filePath)
+        public FISAlsarenImageData OpenFISAlsarenImageData(string filePath)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace FISIMPL
                     Logger.WriteLineError("Vinno Image Data is Not Exist.");
                     return null;
                 }
-                var vinnoImageData = new VinnoImageData(filePath, OperationMode.Read);
+                var vinnoImageData = new AlsarenImageData(filePath, OperationMode.Read);
                 if (vinnoImageData == null)
                 {
                     Logger.WriteLineError("Open Vinno Image Data Failed.");
@@ -168,7 +168,7 @@ namespace FISIMPL
                 {
                     id = $"{_stringVinnoImageData}-{Guid.NewGuid().ToString("N").ToUpper()}";
                 }
-                var fisVinnoImageData = FISConverter.ConvertVinnoImageDataToFISVinnoImageData(vinnoImageData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+                var fisVinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(vinnoImageData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
                 if (!_vinnoImageDataList.TryAdd(fisVinnoImageData.Id, vinnoImageData))
                 {
                     Logger.WriteLineError("Add Vinno Image Data To List Failed.");
@@ -200,11 +200,11 @@ namespace FISIMPL
         /// 创建一个新的VCE文件对象
         /// </summary>
         /// <param name="filePath">VCE文件路径</param>
-        public FISVinnoCameraExtendedData CreateFISVinnoCameraExtendedData(string filePath)
+        public FISAlsarenCameraExtendedData CreateFISAlsarenCameraExtendedData(string filePath)
         {
             try
             {
-                var vinnoCameraExtendedData = new VinnoCameraExtendedData(filePath);
+                var vinnoCameraExtendedData = new AlsarenCameraExtendedData(filePath);
                 if (vinnoCameraExtendedData == null)
                 {
                     Logger.WriteLineError("Create Vinno Camera Extended Data Failed.");
@@ -215,7 +215,7 @@ namespace FISIMPL
                 {
                     id = $"{_stringVinnoCameraExtendedData}-{Guid.NewGuid().ToString("N").ToUpper()}";
                 }
-                var fisVinnoCameraExtendedData = FISConverter.ConvertVinnoCameraExtendedDataToFISVinnoCameraExtendedData(vinnoCameraExtendedData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+                var fisVinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(vinnoCameraExtendedData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
                 if (!_vinnoCameraExtendedDataList.TryAdd(fisVinnoCameraExtendedData.Id, vinnoCameraExtendedData))
                 {
                     Logger.WriteLineError("Add Vinno Camera Extended Data To List Failed.");
@@ -244,11 +244,11 @@ namespace FISIMPL
             }
         }
 
-        public FISVinnoCameraExtendedData ConvertBytesToFISVinnoCameraExtendedData(string filePath, byte[] bytes)
+        public FISAlsarenCameraExtendedData ConvertBytesToFISAlsarenCameraExtendedData(string filePath, byte[] bytes)
         {
             try
             {
-                var vinnoCameraExtendedData = VinnoCameraExtendedData.FromBytes(bytes, filePath);
+                var vinnoCameraExtendedData = AlsarenCameraExtendedData.FromBytes(bytes, filePath);
                 if (vinnoCameraExtendedData == null)
                 {
                     Logger.WriteLineError("Create Vinno Camera Extended Data Failed.");
@@ -259,7 +259,7 @@ namespace FISIMPL
                 {
                     id = $"{_stringVinnoCameraExtendedData}-{Guid.NewGuid().ToString("N").ToUpper()}";
                 }
-                var fisVinnoCameraExtendedData = FISConverter.ConvertVinnoCameraExtendedDataToFISVinnoCameraExtendedData(vinnoCameraExtendedData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+                var fisVinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(vinnoCameraExtendedData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
                 if (!_vinnoCameraExtendedDataList.TryAdd(fisVinnoCameraExtendedData.Id, vinnoCameraExtendedData))
                 {
                     Logger.WriteLineError("Add Vinno Camera Extended Data To List Failed.");
@@ -386,7 +386,7 @@ namespace FISIMPL
             }
         }
 
-        public byte[] ConvertFISVinnoCameraExtendedDataToBytes(string fisVinnoCameraExtendedDataId)
+        public byte[] ConvertFISAlsarenCameraExtendedDataToBytes(string fisVinnoCameraExtendedDataId)
         {
             try
             {
@@ -410,7 +410,7 @@ namespace FISIMPL
         /// </summary>
         /// <param name="fisVinnoImageDataId">Vinno Image Data对象的Id</param>
         /// <param name="fisVinnoProbe">探头信息</param>
-        public bool SetProbe(string fisVinnoImageDataId, FISVinnoProbe fisVinnoProbe)
+        public bool SetProbe(string fisVinnoImageDataId, FISAlsarenProbe fisVinnoProbe)
         {
             try
             {
@@ -419,7 +419,7 @@ namespace FISIMPL
                     Logger.WriteLineError("The VID File isn't open.");
                     return false;
                 }
-                var vinnoProbe = FISConverter.ConvertFISVinnoProbeToVinnoProbe(fisVinnoProbe);
+                var vinnoProbe = FISConverter.ConvertFISAlsarenProbeToAlsarenProbe(fisVinnoProbe);
                 vinnoImageData.AddProbe(vinnoProbe);
                 _vinnoImageDataList[fisVinnoImageDataId] = vinnoImageData;
                 return true;
@@ -435,7 +435,7 @@ namespace FISIMPL
         /// </summary>
         /// <param name="id">Vinno Image Data对象的Id</param>
         /// <param name="transVinnoImage">VinnoImage对象</param>
-        public int AddImageToVID(string id, TransVinnoImage transVinnoImage)
+        public int AddImageToVID(string id, TransAlsarenImage transVinnoImage)
         {
             try
             {
@@ -456,7 +456,7 @@ namespace FISIMPL
                     Logger.WriteLineError($"AddImageToVID FileReaderReceiveCache Get Image Failed,Id:{id},Index:{transVinnoImage.Index},Length:{transVinnoImage?.Length}");
                     return -1;
                 }
-                var vinnoImage = FISConverter.ConvertTransVinnoImageToVinnoImage(transVinnoImage, imageBytes);
+                var vinnoImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transVinnoImage, imageBytes);
                 if (!_vinnoImageDataList.TryGetValue(id, out var vinnoImageData))
                 {
                     Logger.WriteLineError("The VID File isn't open.");
@@ -472,11 +472,11 @@ namespace FISIMPL
                 return -1;
             }
         }
-        public int AddImageToVID_2(string id, FISVinnoImage fisVinnoImage)
+        public int AddImageToVID_2(string id, FISAlsarenImage fisVinnoImage)
         {
             try
             {
-                var vinnoImage = FISConverter.ConvertFISVinnoImageToVinnoImage(fisVinnoImage);
+                var vinnoImage = FISConverter.ConvertFISAlsarenImageToAlsarenImage(fisVinnoImage);
                 if (!_vinnoImageDataList.TryGetValue(id, out var vinnoImageData))
                 {
                     Logger.WriteLineError("The VID File isn't open.");
@@ -497,7 +497,7 @@ namespace FISIMPL
         /// </summary>
         /// <param name="id">Vinno Image Data对象的Id</param>
         /// <param name="transVinnoImage">VinnoImage对象</param>
-        public int AddImageToVCE(string id, TransVinnoImage transVinnoImage)
+        public int AddImageToVCE(string id, TransAlsarenImage transVinnoImage)
         {
             try
             {
@@ -518,7 +518,7 @@ namespace FISIMPL
                     Logger.WriteLineError($"AddImageToVCE FileReaderReceiveCache Get Image Failed,Id:{id},Index:{transVinnoImage.Index},Length:{transVinnoImage?.Length}");
                     return -1;
                 }
-                var vinnoImage = FISConverter.ConvertTransVinnoImageToVinnoImage(transVinnoImage, imageBytes);
+                var vinnoImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transVinnoImage, imageBytes);
                 if (!_vinnoCameraExtendedDataList.TryGetValue(id, out var vinnoCameraExtendedData))
                 {
                     Logger.WriteLineError("The VCE File isn't open.");
@@ -534,11 +534,11 @@ namespace FISIMPL
                 return -1;
             }
         }
-        public int AddImageToVCE_2(string id, FISVinnoImage fisVinnoImage)
+        public int AddImageToVCE_2(string id, FISAlsarenImage fisVinnoImage)
         {
             try
             {
-                var vinnoImage = FISConverter.ConvertFISVinnoImageToVinnoImage(fisVinnoImage);
+                var vinnoImage = FISConverter.ConvertFISAlsarenImageToAlsarenImage(fisVinnoImage);
                 if (!_vinnoCameraExtendedDataList.TryGetValue(id, out var vinnoCameraExtendedData))
                 {
                     Logger.WriteLineError("The VCE File isn't open.");
@@ -560,11 +560,11 @@ namespace FISIMPL
         /// <param name="id">Vinno Image Data对象的Id</param>
         /// <param name="index">图像对象的Index</param>
         /// <returns>VinnoImage对象</returns>
-        public TransVinnoImage GetImage(string id, int index)
+        public TransAlsarenImage GetImage(string id, int index)
         {
             try
             {
-                VinnoImage vinnoImage = null;
+                AlsarenImage vinnoImage = null;
                 if (id.StartsWith(_stringVinnoImageData))
                 {
                     if (!_vinnoImageDataList.TryGetValue(id, out var vinnoImageData))
@@ -583,7 +583,7 @@ namespace FISIMPL
                     }
                     vinnoImage = vinnoCameraExtendedData.GetImage(index);
                 }
-                var transVinnoImage = FISConverter.ConvertVinnoImageToTransVinnoImage(vinnoImage);
+                var transVinnoImage = FISConverter.ConvertAlsarenImageToTransAlsarenImage(vinnoImage);
                 if (transVinnoImage == null)
                     return null;
                 _fileWriterList[id].WriteToFileContinuous(vinnoImage.ImageData);
@@ -601,13 +601,13 @@ namespace FISIMPL
         /// <param name="id">Vinno Image Data对象的Id</param>
         /// <param name="index">图像对象的Index</param>
         /// <returns>VinnoImage对象</returns>
-        public FISVinnoImage GetImage_2(string id, int index, bool isRunningJsonRpcMode)
+        public FISAlsarenImage GetImage_2(string id, int index, bool isRunningJsonRpcMode)
         {
             try
             {
                 if (!isRunningJsonRpcMode)
                 {
-                    VinnoImage vinnoImage = null;
+                    AlsarenImage vinnoImage = null;
                     if (id.StartsWith(_stringVinnoImageData))
                     {
                         if (!_vinnoImageDataList.TryGetValue(id, out var vinnoImageData))
@@ -626,7 +626,7 @@ namespace FISIMPL
                         }
                         vinnoImage = vinnoCameraExtendedData.GetImage(index);
                     }
-                    return FISConverter.ConvertVinnoImageToFISVinnoImage(vinnoImage);
+                    return FISConverter.ConvertAlsarenImageToFISAlsarenImage(vinnoImage);
                 }
                 else
                     return null;
@@ -643,7 +643,7 @@ namespace FISIMPL
         /// 关闭VID文件
         /// </summary>
         /// <param name="id">Vinno Image Data对象的Id</param>
-        public bool CloseFISVinnoImageData(string id)
+        public bool CloseFISAlsarenImageData(string id)
         {
             try
             {
@@ -680,7 +680,7 @@ namespace FISIMPL
         /// 关闭VCE文件
         /// </summary>
         /// <param name="id">Vinno Image Data对象的Id</param>
-        public bool CloseFISVinnoCameraExtendedData(string id)
+        public bool CloseFISAlsarenCameraExtendedData(string id)
         {
             try
             {
@@ -713,13 +713,13 @@ namespace FISIMPL
             }
         }
 
-        public TransVinnoCarotid3DPhysicalData ConvertBytesToTransVinnoCarotid3DPhysicalData(byte[] bytes)
+        public TransAlsarenCarotid3DPhysicalData ConvertBytesToTransAlsarenCarotid3DPhysicalData(byte[] bytes)
         {
             try
             {
                 if (bytes == null || !bytes.Any())
                     return null;
-                return FISConverter.ConvertVinnoCarotid3DPhysicalDataToTransVinnoCarotid3DPhysicalData(VinnoCarotid3DPhysicalData.FromBytes(bytes));
+                return FISConverter.ConvertAlsarenCarotid3DPhysicalDataToTransAlsarenCarotid3DPhysicalData(AlsarenCarotid3DPhysicalData.FromBytes(bytes));
             }
             catch(Exception ex)
             {
@@ -728,11 +728,11 @@ namespace FISIMPL
             }
         }
 
-        public byte[] ConvertTransVinnoCarotid3DPhysicalDataToBytes(TransVinnoCarotid3DPhysicalData transVinnoCarotid3DPhysicalData)
+        public byte[] ConvertTransAlsarenCarotid3DPhysicalDataToBytes(TransAlsarenCarotid3DPhysicalData transVinnoCarotid3DPhysicalData)
         {
             try
             {
-                return FISConverter.ConvertTransVinnoCarotid3DPhysicalDataToVinnoCarotid3DPhysicalData(transVinnoCarotid3DPhysicalData).ToBytes();
+                return FISConverter.ConvertTransAlsarenCarotid3DPhysicalDataToAlsarenCarotid3DPhysicalData(transVinnoCarotid3DPhysicalData).ToBytes();
             }
             catch(Exception ex)
             {
