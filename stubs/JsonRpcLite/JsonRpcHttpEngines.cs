@@ -1,0 +1,109 @@
+// Stand-in for the JsonRpcLite package (not served here): the HTTP transports of server and client.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace JsonRpcLite.Network
+{
+    /// <summary>
+    /// Listens on a prefix (e.g. http://127.0.0.1:8090/); a POST to prefix + service name carries one request.
+    /// </summary>
+    public class JsonRpcHttpServerEngine
+    {
+        private readonly string _prefix;
+        private HttpListener _listener;
+
+        public JsonRpcHttpServerEngine(string prefix)
+        {
+            _prefix = prefix;
+        }
+
+        internal void Start(Func<string, string, string> process)
+        {
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(_prefix);
+            _listener.Start();
+            var listener = _listener;
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = await listener.GetContextAsync();
+                    }
+                    catch (Exception)
+                    {
+                        break;
+                    }
+
+                    _ = Task.Run(() => Handle(context, process));
+                }
+            });
+        }
+
+        private static void Handle(HttpListenerContext context, Func<string, string, string> process)
+        {
+            try
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    body = reader.ReadToEnd();
+                }
+
+                var serviceName = context.Request.Url.AbsolutePath.Trim('/');
+                var response = Encoding.UTF8.GetBytes(process(serviceName, body));
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = response.Length;
+                context.Response.OutputStream.Write(response, 0, response.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+                context.Response.Abort();
+            }
+        }
+
+        internal void Stop()
+        {
+            if (_listener != null)
+            {
+                _listener.Close();
+                _listener = null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Posts each request to url + service name.
+    /// </summary>
+    public class JsonRpcHttpClientEngine : IDisposable
+    {
+        private readonly string _url;
+        private readonly HttpClient _httpClient = new HttpClient();
+
+        public JsonRpcHttpClientEngine(string url)
+        {
+            _url = url;
+        }
+
+        internal string Post(string serviceName, string requestBody)
+        {
+            using (var content = new StringContent(requestBody, Encoding.UTF8, "application/json"))
+            {
+                var response = _httpClient.PostAsync(_url + serviceName, content).GetAwaiter().GetResult();
+                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        public void Dispose()
+        {
+            _httpClient.Dispose();
+        }
+    }
+}
