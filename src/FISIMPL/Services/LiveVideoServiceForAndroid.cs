@@ -196,6 +196,36 @@ namespace FISIMPL
             }
         }
 
+        public void ChangeCameraSettingForSonopost(CameraSettingForSonopost cameraSetting)
+        {
+            Logger.WriteLineError("ChangeCameraSettingForSonopost error: Android doesn't support");
+        }
+
+        public void ChangeRealTimeCaptureSetting(bool isStart)
+        {
+            Logger.WriteLineError("ChangeRealTimeCaptureSetting error: Android doesn't support");
+        }
+
+        public void CaptureCurrentImage()
+        {
+            Logger.WriteLineError("CaptureCurrentImage error: Android doesn't support");
+        }
+
+        public void StartRecordVideo()
+        {
+            Logger.WriteLineError("StartRecordVideo error: Android doesn't support");
+        }
+
+        public void StopRecordVideo(bool isTimeOut)
+        {
+            Logger.WriteLineError("StopRecordVideo error: Android doesn't support");
+        }
+
+        public void ReUploadRestVid()
+        {
+            Logger.WriteLineError("ReUploadRestVid error: Android doesn't support");
+        }
+
         public void Dispose()
         {
             try

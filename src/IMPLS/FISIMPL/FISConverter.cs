@@ -128,7 +128,7 @@ namespace FISIMPL
 
         #region Consultation
 
-        internal static FISConsultationInfo ConvertConsultationInfoToFISConsultationInfo(Alsaren.vCloud.Common.FIS.Consultation.ConsultationInfo consultationInfo)
+        internal static FISConsultationInfo ConvertConsultationInfoToFISConsultationInfo(this Alsaren.vCloud.Common.FIS.Consultation.ConsultationInfo consultationInfo)
         {
             if (consultationInfo == null)
             {
@@ -195,7 +195,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISConsultationRecord ConvertConsultationRecordToFISConsultationRecord(Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecord consultationRecord)
+        internal static FISConsultationRecord ConvertConsultationRecordToFISConsultationRecord(this Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecord consultationRecord)
         {
             if (consultationRecord == null)
             {
@@ -232,7 +232,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISDeviceInfo ConvertTerminalInfoToFISDeviceInfo(Alsaren.vCloud.Common.FIS.Consultation.TerminalInfo terminalInfo)
+        internal static FISDeviceInfo ConvertTerminalInfoToFISDeviceInfo(this Alsaren.vCloud.Common.FIS.Consultation.TerminalInfo terminalInfo)
         {
             if (terminalInfo == null)
             {
@@ -300,7 +300,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISDoctorInfo ConvertDoctorInfoToFISDoctorInfo(Alsaren.vCloud.Common.FIS.Consultation.DoctorInfo doctorInfo)
+        internal static FISDoctorInfo ConvertDoctorInfoToFISDoctorInfo(this Alsaren.vCloud.Common.FIS.Consultation.DoctorInfo doctorInfo)
         {
             if (doctorInfo == null)
             {
@@ -315,7 +315,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISOrganizationInfo ConvertOrganizationToFISOrganizationInfo(Alsaren.vCloud.Common.FIS.Consultation.OrganizationInfo organizationInfo)
+        internal static FISOrganizationInfo ConvertOrganizationToFISOrganizationInfo(this Alsaren.vCloud.Common.FIS.Consultation.OrganizationInfo organizationInfo)
         {
             if (organizationInfo == null)
             {
@@ -343,7 +343,7 @@ namespace FISIMPL
             return resultOrganizationInfo;
         }
 
-        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecord ConvertFISConsultationRecordToConsultationRecord(FISConsultationRecord fisConsultationRecord)
+        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecord ConvertFISConsultationRecordToConsultationRecord(this FISConsultationRecord fisConsultationRecord)
         {
             return new Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecord()
             {
@@ -510,7 +510,7 @@ namespace FISIMPL
             return new FISVideoFrameData(videoFrameData.Width, videoFrameData.Height, videoFrameData.Data);
         }
 
-        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecordFilter ConvertFISConsultationRecordFilterToConsultationRecordFilter(FISConsultationRecordFilter fisConsultationRecordFilter)
+        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationRecordFilter ConvertFISConsultationRecordFilterToConsultationRecordFilter(this FISConsultationRecordFilter fisConsultationRecordFilter)
         {
             if (fisConsultationRecordFilter == null)
             {
@@ -551,7 +551,7 @@ namespace FISIMPL
             };
         }
 
-        internal static Alsaren.vCloud.Protocol.Messages.Live.RecipientInfo ConvertFISRecipientInfoToRecipientInfo(FISRecipientInfo fisRecipient)
+        internal static Alsaren.vCloud.Protocol.Messages.Live.RecipientInfo ConvertFISRecipientInfoToRecipientInfo(this FISRecipientInfo fisRecipient)
         {
             if (fisRecipient == null)
             {
@@ -564,7 +564,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISConsultationMemberNotification ConvertConsultationMemberNotificaitonToFISConsultationMemberNotification(Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberNotificaiton consultationMemberNotification)
+        internal static FISConsultationMemberNotification ConvertConsultationMemberNotificaitonToFISConsultationMemberNotification(this Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberNotificaiton consultationMemberNotification)
         {
             if (consultationMemberNotification == null)
             {
@@ -597,7 +597,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISResultInfoDTO ConvertResultInfoToFISResultInfo(Alsaren.vCloud.Common.FIS.Consultation.ResultInfoDTO result)
+        internal static FISResultInfoDTO ConvertResultInfoToFISResultInfo(this Alsaren.vCloud.Common.FIS.Consultation.ResultInfoDTO result)
         {
             if (result == null)
             {
@@ -611,7 +611,7 @@ namespace FISIMPL
             };
         }
 
-        internal static Alsaren.vCloud.Common.FIS.Consultation.FlutterLiveConsultationInfo ConvertFISFlutterLiveConsultationInfoToFlutterLiveConsultationInfo(FISFlutterLiveConsultationInfo fisFlutterLiveConsultationInfo)
+        internal static Alsaren.vCloud.Common.FIS.Consultation.FlutterLiveConsultationInfo ConvertFISFlutterLiveConsultationInfoToFlutterLiveConsultationInfo(this FISFlutterLiveConsultationInfo fisFlutterLiveConsultationInfo)
         {
             if (fisFlutterLiveConsultationInfo == null)
             {
@@ -626,7 +626,7 @@ namespace FISIMPL
             };
         }
 
-        internal static FISChangeLiveConsultationResult ConvertChangeLiveConsultationrResultToFISChangeLiveConsultationrResult(Alsaren.vCloud.Common.FIS.Consultation.ChangeLiveConsultationrResult changeLiveConsultationrResult)
+        internal static FISChangeLiveConsultationResult ConvertChangeLiveConsultationrResultToFISChangeLiveConsultationrResult(this Alsaren.vCloud.Common.FIS.Consultation.ChangeLiveConsultationrResult changeLiveConsultationrResult)
         {
             if (changeLiveConsultationrResult == null)
             {
@@ -1355,7 +1355,7 @@ namespace FISIMPL
             return new Alsaren.vCloud.Common.FIS.Remedicals.ExamPairInfo(fisExamPairInfo.ExamIdInUSMachine, fisExamPairInfo.PatientIdInUSMachine, fisExamPairInfo.ExamIdInServer, fisExamPairInfo.PatientIdInServer);
 
         }
-        internal static Alsaren.vCloud.Common.FIS.Remedicals.PatientPairInfo ConvertFISPatientPairInfoToPatientPairInfo(FISPatientPairInfo fisPatientPairInfo)
+        internal static Alsaren.vCloud.Common.FIS.Remedicals.PatientPairInfo ConvertFISPatientPairInfoToPatientPairInfo(this FISPatientPairInfo fisPatientPairInfo)
         {
             if (fisPatientPairInfo == null)
             {
@@ -1364,7 +1364,7 @@ namespace FISIMPL
             return new Alsaren.vCloud.Common.FIS.Remedicals.PatientPairInfo(fisPatientPairInfo.PatientIdInUSMachine, fisPatientPairInfo.PatientIdInServer);
         }
 
-        internal static FISvCloudExamInfo ConvertvCloudExamInfoToFISvCloudExamInfo(vCloudExamInfo vCloudExam)
+        internal static FISvCloudExamInfo ConvertvCloudExamInfoToFISvCloudExamInfo(this vCloudExamInfo vCloudExam)
         {
             if (vCloudExam == null)
             {
@@ -2460,7 +2460,7 @@ namespace FISIMPL
         }
 
         #region Consultation
-        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberChangeDTO ConvertFISConsultationMemberChangeDTOToConsultationMemberChangeDTO(FISConsultationMemberChangeDTO fisConsultationMemberChangeDTO)
+        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberChangeDTO ConvertFISConsultationMemberChangeDTOToConsultationMemberChangeDTO(this FISConsultationMemberChangeDTO fisConsultationMemberChangeDTO)
         {
             if (fisConsultationMemberChangeDTO == null)
             {
@@ -2474,7 +2474,7 @@ namespace FISIMPL
             };
         }
 
-        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberInfo ConvertFISConsultationMemberInfoToConsultationMemberInfo(FISConsultationMemberInfo consultationMemberInfo)
+        internal static Alsaren.vCloud.Common.FIS.Consultation.ConsultationMemberInfo ConvertFISConsultationMemberInfoToConsultationMemberInfo(this FISConsultationMemberInfo consultationMemberInfo)
         {
             if (consultationMemberInfo == null)
             {

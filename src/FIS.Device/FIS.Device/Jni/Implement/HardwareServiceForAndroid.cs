@@ -30,9 +30,9 @@ namespace FISIMPL
 
         public event EventHandler<FISVideoFrameData> CameraPreviewImageReceived;
 
-        private event EventHandler<FISMicInfo> CurrentMicVolumeChanged;
+        public event EventHandler<FISMicInfo> CurrentMicVolumeChanged;
 
-        private event EventHandler<FISSpeakerInfo> CurrentSpeakerVolumeChanged;
+        public event EventHandler<FISSpeakerInfo> CurrentSpeakerVolumeChanged;
 
         public HardwareServiceForAndroid()
         {

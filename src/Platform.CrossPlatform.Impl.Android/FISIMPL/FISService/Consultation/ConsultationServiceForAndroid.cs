@@ -778,7 +778,7 @@ namespace FISIMPL
             try
             {
                 var interactiveInfo = new FISInteractiveBoardInfo(e.SubscriberId, e.RecipientId, e.JsonData);
-                FISLib.Notification.NotificationSender.SendNotification(new FISLib.Notification.FISNotificationArgs
+                NotificationSender.SendNotification(new FISLib.Notification.FISNotificationArgs
                 {
                     Params = interactiveInfo,
                     NotificationType = FISLib.Notification.FISNotificationType.InteractiveBoardInfoArrived
@@ -794,7 +794,7 @@ namespace FISIMPL
         {
             try
             {
-                FISLib.Notification.NotificationSender.SendNotification(new FISLib.Notification.FISNotificationArgs
+                NotificationSender.SendNotification(new FISLib.Notification.FISNotificationArgs
                 {
                     Params = e,
                     NotificationType = FISLib.Notification.FISNotificationType.ClearInteractiveBoardArrived

@@ -1,0 +1,11 @@
+namespace FISLib.Upgrade
+{
+    /// <summary>
+    /// 补丁类型
+    /// </summary>
+    public enum FISDevicePatchType
+    {
+        FISSDK,
+        FISPackage,
+    }
+}
