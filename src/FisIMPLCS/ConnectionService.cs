@@ -376,6 +376,8 @@ namespace FISIMPL
                 upgraderService.Update(_vCloudTerminal);
                 var afterSalesService = (AfterSalesService)FISIMPL.GetService<IAfterSalesService>();
                 afterSalesService.Update(_vCloudTerminal);
+                var logService = (LogService)FISIMPL.GetService<FISLib.Log.ILogService>();
+                logService.Update(_vCloudTerminal);
 
                 switch (FISIMPL.Platform)
                 {

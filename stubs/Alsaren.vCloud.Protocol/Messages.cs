@@ -1,7 +1,6 @@
 // Stand-in for the vCloud protocol library (Alsaren.vCloud.Protocol.Messages.*): the message DTOs the FIS terminal sends to the vCloud server.
 using System;
 using Alsaren.IUS.Common.IO;
-using FISLib;
 using FISLib.AfterSales;
 
 namespace Alsaren.vCloud.Protocol.Messages.Upgrade

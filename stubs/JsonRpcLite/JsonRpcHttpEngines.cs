@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace JsonRpcLite.Network
@@ -13,8 +14,11 @@ namespace JsonRpcLite.Network
     /// </summary>
     public class JsonRpcHttpServerEngine
     {
+        [ThreadStatic]
+        private static JsonRpcHttpServerEngine _handling;
         private readonly string _prefix;
         private HttpListener _listener;
+        private bool _closeAfterResponse;
 
         public JsonRpcHttpServerEngine(string prefix)
         {
@@ -46,8 +50,9 @@ namespace JsonRpcLite.Network
             });
         }
 
-        private static void Handle(HttpListenerContext context, Func<string, string, string> process)
+        private void Handle(HttpListenerContext context, Func<string, string, string> process)
         {
+            _handling = this;
             try
             {
                 string body;
@@ -67,15 +72,35 @@ namespace JsonRpcLite.Network
             {
                 context.Response.Abort();
             }
+            finally
+            {
+                _handling = null;
+                if (_closeAfterResponse)
+                {
+                    Close();
+                }
+            }
         }
 
+        /// <summary>
+        /// Stops listening; a request that stops the server from inside its own handling still gets its response.
+        /// </summary>
         internal void Stop()
         {
-            if (_listener != null)
+            if (_handling == this)
             {
-                _listener.Close();
-                _listener = null;
+                _closeAfterResponse = true;
+                return;
             }
+
+            Close();
+        }
+
+        private void Close()
+        {
+            var listener = _listener;
+            _listener = null;
+            listener?.Close();
         }
     }
 

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using FISLib;
@@ -18,7 +17,6 @@ using Alsaren.vCloud.Common.FIS.AfterSales.Model;
 using Alsaren.vCloud.Common.FIS.Log;
 using Alsaren.vCloud.Common.FIS.Remedicals;
 using Alsaren.vCloud.Common.FIS.Upgraders;
-using Alsaren.vCloud.Protocol.Infrastructures;
 using Alsaren.vCloud.Protocol.Messages.Terminal.Remedical.TerminialLog;
 using Alsaren.vCloud.Protocol.Messages.Upgrade;
 
@@ -79,11 +77,12 @@ namespace Alsaren.vCloud.Common.FIS
         /// </summary>
         internal List<T> FeaturesOf<T>(TerminalFeatureType featureType, string uniqueId = null) where T : class
         {
+            List<vCloudTerminalBase> terminals;
             lock (_lock)
             {
-                return _terminals.Where(t => uniqueId == null || t.UniqueId == uniqueId)
-                    .Select(t => t.GetFeature<T>(featureType)).Where(f => f != null).ToList();
+                terminals = _terminals.Where(t => uniqueId == null || t.UniqueId == uniqueId).ToList();
             }
+            return terminals.Select(t => t.GetFeature<T>(featureType)).Where(f => f != null).ToList();
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
-using FISLib;
 using FISLib.Connect;
 using FISLib.Test;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using FISLib;
 using FISLib.AfterSales;
 using Alsaren.vCloud.Common.FIS.AfterSales.Model;
 using Alsaren.vCloud.Common.FIS.Engines;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using FISLib;
 using FISLib.Remedical;
 using FISLib.Vid;
 using WingInterfaceLibrary.DTO.Comment;
@@ -204,12 +203,15 @@ namespace Alsaren.vCloud.Common.FIS.Remedicals
             {
                 return scanData.ExamRecord.RecordCode;
             }
-            if (_collectingRecordCode == null || _collectingExamId != scanData.ExamId)
+            lock (_scanDatas)
             {
-                _collectingRecordCode = Server.NewRecordCode();
-                _collectingExamId = scanData.ExamId;
+                if (_collectingRecordCode == null || _collectingExamId != scanData.ExamId)
+                {
+                    _collectingRecordCode = Server.NewRecordCode();
+                    _collectingExamId = scanData.ExamId;
+                }
+                return _collectingRecordCode;
             }
-            return _collectingRecordCode;
         }
 
         private ScanData AddScanData(ScanData scanData)

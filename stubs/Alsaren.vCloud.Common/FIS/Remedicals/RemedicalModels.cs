@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using FISLib;
 using FISLib.Remedical;
 using FISLib.Vid;
 using WingInterfaceLibrary.DTO.Comment;

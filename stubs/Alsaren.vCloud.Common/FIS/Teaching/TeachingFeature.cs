@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FISLib;
 using FISLib.Remedical;
 using FISLib.Teaching;
 using Alsaren.vCloud.Common.FIS.Remedicals;

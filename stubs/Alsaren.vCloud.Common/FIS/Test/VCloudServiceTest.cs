@@ -8,7 +8,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using FISLib;
 using FISLib.Connect;
 using FISLib.Test;
 using FISLib.Vid;

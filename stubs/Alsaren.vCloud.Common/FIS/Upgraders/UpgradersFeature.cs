@@ -2,7 +2,6 @@
 // (IUpgradersV2) server; packages are those published on the in-process vCloudStandInServer, downloads write their bytes through path.tmp.
 using System;
 using System.Threading;
-using FISLib;
 using FISLib.Upgrade;
 using Alsaren.vCloud.Common.FIS.Engines;
 using Alsaren.vCloud.Protocol.Infrastructures;
