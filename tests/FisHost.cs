@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
-using System.Threading.Tasks;
 using Alsaren.vCloud.FIS.CrossPlatform.Common;
 using FISLib;
 using FISLib.Connect;
@@ -39,17 +38,18 @@ namespace FIS.Tests
             CrossPlatformHelper.Instance.HardwareDetector = new Devices.StandInHardwareDetector();
             if (platform == FISPlatform.Windows)
             {
-                Task.Run(() =>
+                new Thread(() =>
                 {
                     using (var pairPipe = new PipeClient("PipeForFISExeBootUpCheck", false))
                     {
                         pairPipe.Start();
                         var processName = Encoding.Unicode.GetBytes(Process.GetCurrentProcess().ProcessName);
-                        for (var i = 0; i < 30 && !pairPipe.SendBytes(processName); i++)
+                        for (var i = 0; i < 100 && !pairPipe.SendBytes(processName); i++)
                         {
+                            Thread.Sleep(200);
                         }
                     }
-                });
+                }).Start();
             }
 
             FISIMPL.FISIMPL.Start("TestMachine", platform);

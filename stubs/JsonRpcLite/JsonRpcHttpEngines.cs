@@ -55,6 +55,13 @@ namespace JsonRpcLite.Network
             _handling = this;
             try
             {
+                if (_closeAfterResponse)
+                {
+                    // The server is stopping: no new request is served.
+                    context.Response.Abort();
+                    return;
+                }
+
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 {

@@ -48,9 +48,13 @@ namespace UltrasoundSoftware
                     pairPipe.Start();
                     var processName = Encoding.Unicode.GetBytes(Process.GetCurrentProcess().ProcessName);
                     var paired = false;
-                    for (var i = 0; i < 60 && !paired && !fis.HasExited; i++)
+                    for (var i = 0; i < 120 && !paired && !fis.HasExited; i++)
                     {
                         paired = pairPipe.SendBytes(processName);
+                        if (!paired)
+                        {
+                            Thread.Sleep(500);
+                        }
                     }
 
                     Console.WriteLine(paired ? "Paired with FIS" : "Pairing with FIS failed");
