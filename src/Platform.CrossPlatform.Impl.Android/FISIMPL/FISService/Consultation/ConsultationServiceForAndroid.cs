@@ -239,7 +239,7 @@ namespace FISIMPL
                 NotificationSender.SendNotification(new FISLib.Notification.FISNotificationArgs
                 {
                     Params = e,
-                    NotificationType = FISLib.Notification.FISNotificationType.SwitchToLocalPatientEvent
+                    NotificationType = FISLib.Notification.FISNotificationType.StartWebConsultationEvent
                 });
             }
             catch (Exception ex)
@@ -903,10 +903,10 @@ namespace FISIMPL
                         {
                             var currentState = _consultation.GetCurrentConsultationLiveStates();
                             Logger.WriteLineInfo($"Current State:{currentState}.");
-                            if (currentState != LiveStates.SubscriberHangup &&
-                                currentState != LiveStates.Logged &&
-                                currentState != LiveStates.PublisherEntering &&
-                                currentState != LiveStates.PublisherAlreadyJoined)
+                            if (currentState == LiveStates.SubscriberHangup ||
+                                currentState == LiveStates.Logged ||
+                                currentState == LiveStates.PublisherEntering ||
+                                currentState == LiveStates.PublisherAlreadyJoined)
                             {
                                 return;
                             }
@@ -923,7 +923,7 @@ namespace FISIMPL
                         {
                             var currentState = _consultationV2.GetCurrentConsultationLiveStates();
                             Logger.WriteLineInfo($"Current State:{currentState}.");
-                            if (currentState != LiveStates.SubscriberHangup && currentState != LiveStates.Logged)
+                            if (currentState == LiveStates.SubscriberHangup || currentState == LiveStates.Logged)
                             {
                                 return;
                             }
