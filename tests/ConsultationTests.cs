@@ -17,13 +17,6 @@ namespace FIS.Tests
         private const int RemoteFrameLength = 320 * 240 * 4;
         private static vCloudStandInServer Server => vCloudStandInServer.Instance;
 
-        static ConsultationTests()
-        {
-            // FisHost pairs (Windows) with a PipeClient that stops waiting after its first 1 s timeout; with the 2-thread pool
-            // starved while FISIMPL.Start blocks, the client may not connect in time and FIS waits its full 60 s for pairing.
-            ThreadPool.SetMinThreads(16, 16);
-        }
-
         [Theory]
         [InlineData(FISPlatform.Windows)]
         [InlineData(FISPlatform.Android)]
