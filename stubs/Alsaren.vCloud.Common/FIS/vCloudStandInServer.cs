@@ -377,9 +377,9 @@ namespace Alsaren.vCloud.Common.FIS
         }
 
         /// <summary>
-        /// 保存报告（检查必须已知），报告的PDF和JSON文件存为服务器文件
+        /// 保存报告（终端上传，或远端医生为旧服务器上的病人写的报告；检查必须已知），报告的PDF和JSON文件存为服务器文件
         /// </summary>
-        internal bool StoreReport(string ownerId, ReportInfoDTO reportInfo)
+        public bool StoreReport(string ownerId, ReportInfoDTO reportInfo)
         {
             lock (_lock)
             {
