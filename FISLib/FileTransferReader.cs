@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace FISLib
 {
@@ -14,7 +13,7 @@ namespace FISLib
         private const int PollInterval = 10;
 
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
-        private Task _readTask;
+        private Thread _readThread;
         private bool _disposed;
 
         /// <summary>
@@ -48,18 +47,19 @@ namespace FISLib
         }
 
         /// <summary>
-        /// 在后台持续读取
+        /// 在后台线程持续读取（独占线程：对端写入后等待结果的调用占满线程池时也能读到）
         /// </summary>
         public void StartContinuousRead()
         {
             lock (_cts)
             {
-                if (_disposed || _readTask != null)
+                if (_disposed || _readThread != null)
                 {
                     return;
                 }
 
-                _readTask = Task.Run(ReadLoopAsync);
+                _readThread = new Thread(ReadLoop) { IsBackground = true, Name = "FileTransferReader " + Name };
+                _readThread.Start();
             }
         }
 
@@ -78,7 +78,11 @@ namespace FISLib
             _cts.Cancel();
             try
             {
-                _readTask?.Wait(1000);
+                if (_readThread != null && _readThread != Thread.CurrentThread)
+                {
+                    _readThread.Join(1000);
+                }
+
                 if (Directory.Exists(FolderPath))
                 {
                     Directory.Delete(FolderPath, true);
@@ -90,7 +94,7 @@ namespace FISLib
             }
         }
 
-        private async Task ReadLoopAsync()
+        private void ReadLoop()
         {
             while (!_cts.IsCancellationRequested)
             {
@@ -98,17 +102,13 @@ namespace FISLib
                 {
                     if (!ReadPendingFiles())
                     {
-                        await Task.Delay(PollInterval, _cts.Token);
+                        _cts.Token.WaitHandle.WaitOne(PollInterval);
                     }
-                }
-                catch (OperationCanceledException)
-                {
-                    break;
                 }
                 catch (Exception ex)
                 {
                     WriteLog(FISDeviceLogCategory.Error, $"FileTransferReader {Name} read error:{ex.Message}");
-                    await Task.Delay(PollInterval * 10);
+                    _cts.Token.WaitHandle.WaitOne(PollInterval * 10);
                 }
             }
         }

@@ -15,6 +15,11 @@ namespace FISLib
         /// </summary>
         private const int SendWaitConnectTimeout = 1000;
 
+        /// <summary>
+        /// 服务端尚未创建时再次连接的间隔(毫秒)
+        /// </summary>
+        private const int ConnectRetryInterval = 20;
+
         private readonly object _streamLock = new object();
         private readonly object _sendLock = new object();
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
@@ -65,8 +70,23 @@ namespace FISLib
                 NamedPipeClientStream stream = null;
                 try
                 {
-                    stream = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-                    await stream.ConnectAsync(_cts.Token);
+                    // 每次只试连一下，未连上时等待后再试：等待服务端期间不占用线程池线程
+                    while (true)
+                    {
+                        stream = new NamedPipeClientStream(".", PipeFrame.GetPipeName(PipeName), PipeDirection.InOut, PipeOptions.Asynchronous);
+                        try
+                        {
+                            stream.Connect(0);
+                            break;
+                        }
+                        catch (TimeoutException)
+                        {
+                            stream.Dispose();
+                            stream = null;
+                            await Task.Delay(ConnectRetryInterval, _cts.Token);
+                        }
+                    }
+
                     lock (_streamLock)
                     {
                         _isConnecting = false;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FISLib
 {
@@ -14,6 +14,26 @@ namespace FISLib
         /// 单帧允许的最大长度
         /// </summary>
         private const int MaxLength = 512 * 1024 * 1024;
+
+        /// <summary>
+        /// Unix Socket路径的长度上限（Mac为104，含结尾0）
+        /// </summary>
+        private const int MaxSocketPathLength = 103;
+
+        /// <summary>
+        /// 两端实际使用的管道名称。.NET在Mac/Linux上的命名管道是临时目录下的Unix Socket（CoreFxPipe_加管道名称），
+        /// 路径超长（如VID/VCE按Id命名的管道）时两端都改用临时目录下以管道名称哈希命名的Socket
+        /// </summary>
+        internal static string GetPipeName(string pipeName)
+        {
+            if (OperatingSystem.IsWindows() || Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName).Length <= MaxSocketPathLength)
+            {
+                return pipeName;
+            }
+
+            var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(pipeName)), 0, 16);
+            return Path.Combine(Path.GetTempPath(), "FISPipe_" + hash);
+        }
 
         internal static void Write(Stream stream, byte[] data)
         {
@@ -37,10 +57,10 @@ namespace FISLib
         /// <summary>
         /// 读取一帧，对端关闭时返回null
         /// </summary>
-        internal static async Task<byte[]> ReadAsync(Stream stream, CancellationToken token)
+        internal static byte[] Read(Stream stream)
         {
             var header = new byte[4];
-            if (!await ReadAllAsync(stream, header, token))
+            if (!ReadAll(stream, header))
             {
                 return null;
             }
@@ -57,7 +77,7 @@ namespace FISLib
             }
 
             var data = new byte[length];
-            if (!await ReadAllAsync(stream, data, token))
+            if (!ReadAll(stream, data))
             {
                 return null;
             }
@@ -65,12 +85,12 @@ namespace FISLib
             return data;
         }
 
-        private static async Task<bool> ReadAllAsync(Stream stream, byte[] buffer, CancellationToken token)
+        private static bool ReadAll(Stream stream, byte[] buffer)
         {
             var offset = 0;
             while (offset < buffer.Length)
             {
-                var count = await stream.ReadAsync(buffer.AsMemory(offset, buffer.Length - offset), token);
+                var count = stream.Read(buffer, offset, buffer.Length - offset);
                 if (count == 0)
                 {
                     return false;

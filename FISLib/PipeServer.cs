@@ -83,7 +83,7 @@ namespace FISLib
                     return null;
                 }
 
-                return PipeFrame.ReadAsync(stream, _cts.Token).GetAwaiter().GetResult();
+                return PipeFrame.Read(stream);
             }
             catch (Exception ex)
             {
@@ -93,55 +93,13 @@ namespace FISLib
         }
 
         /// <summary>
-        /// 在后台等待连接并持续接收数据，每帧触发DataReceived；对端断开后重新等待连接
+        /// 在后台线程等待连接并持续接收数据，每帧触发DataReceived；对端断开后重新等待连接。
+        /// 独占线程同步等待与读取：对端写入后等待结果的调用占满线程池时也能收到
         /// </summary>
         /// <param name="connected">每次有对端连接时调用</param>
         public void StartAndReceive(Action connected = null)
         {
-            Task.Run(async () =>
-            {
-                while (!_cts.IsCancellationRequested)
-                {
-                    NamedPipeServerStream stream = null;
-                    try
-                    {
-                        stream = CreateStream();
-                        await stream.WaitForConnectionAsync(_cts.Token);
-                        WriteLog(FISDeviceLogCategory.Info, $"PipeServer {PipeName} connected");
-                        connected?.Invoke();
-                        while (!_cts.IsCancellationRequested)
-                        {
-                            var data = await PipeFrame.ReadAsync(stream, _cts.Token);
-                            if (data == null)
-                            {
-                                WriteLog(FISDeviceLogCategory.Info, $"PipeServer {PipeName} peer disconnected");
-                                break;
-                            }
-
-                            try
-                            {
-                                DataReceived?.Invoke(this, data);
-                            }
-                            catch (Exception ex)
-                            {
-                                WriteLog(FISDeviceLogCategory.Error, $"PipeServer {PipeName} DataReceived handler error:{ex}");
-                            }
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        if (!_cts.IsCancellationRequested)
-                        {
-                            WriteLog(FISDeviceLogCategory.Error, $"PipeServer {PipeName} receive error:{ex.Message}");
-                            await Task.Delay(100);
-                        }
-                    }
-                    finally
-                    {
-                        CloseStream(stream);
-                    }
-                }
-            });
+            new Thread(() => ReceiveLoop(connected)) { IsBackground = true, Name = "PipeServer " + PipeName }.Start();
         }
 
         public void Dispose()
@@ -160,6 +118,51 @@ namespace FISLib
             CloseStream(null);
         }
 
+        private void ReceiveLoop(Action connected)
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                NamedPipeServerStream stream = null;
+                try
+                {
+                    stream = CreateStream();
+                    stream.WaitForConnection();
+                    WriteLog(FISDeviceLogCategory.Info, $"PipeServer {PipeName} connected");
+                    connected?.Invoke();
+                    while (!_cts.IsCancellationRequested)
+                    {
+                        var data = PipeFrame.Read(stream);
+                        if (data == null)
+                        {
+                            WriteLog(FISDeviceLogCategory.Info, $"PipeServer {PipeName} peer disconnected");
+                            break;
+                        }
+
+                        try
+                        {
+                            DataReceived?.Invoke(this, data);
+                        }
+                        catch (Exception ex)
+                        {
+                            WriteLog(FISDeviceLogCategory.Error, $"PipeServer {PipeName} DataReceived handler error:{ex}");
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (!_cts.IsCancellationRequested)
+                    {
+                        WriteLog(FISDeviceLogCategory.Error, $"PipeServer {PipeName} receive error:{ex.Message}");
+                        _cts.Token.WaitHandle.WaitOne(100);
+                    }
+                }
+                finally
+                {
+                    CloseStream(stream);
+                }
+            }
+        }
+
         private NamedPipeServerStream CreateStream()
         {
             lock (_streamLock)
@@ -170,7 +173,7 @@ namespace FISLib
                 }
 
                 _stream?.Dispose();
-                _stream = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                _stream = new NamedPipeServerStream(PipeFrame.GetPipeName(PipeName), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 return _stream;
             }
         }
