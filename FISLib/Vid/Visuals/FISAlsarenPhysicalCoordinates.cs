@@ -1,8 +1,18 @@
+using System.Text.Json.Serialization;
+
 namespace FISLib.Vid.Visuals
 {
     /// <summary>
-    /// 区域像素与物理量的对应关系，子类保存各类型的值
+    /// 区域像素与物理量的对应关系，子类保存各类型的值（JSON中以$type区分子类）
     /// </summary>
+    [JsonDerivedType(typeof(FISAlsarenConvexTissuePhysicalCoordinate), nameof(FISPhysicalCoordinateType.ConvexTissue))]
+    [JsonDerivedType(typeof(FISAlsarenLinearTissuePhysicalCoordinate), nameof(FISPhysicalCoordinateType.LinearTissue))]
+    [JsonDerivedType(typeof(FISAlsarenConvexTVTissuePhysicalCoordinate), nameof(FISPhysicalCoordinateType.ConvexTVTissue))]
+    [JsonDerivedType(typeof(FISAlsarenLinearTVTissuePhysicalCoordinate), nameof(FISPhysicalCoordinateType.LinearTVTissue))]
+    [JsonDerivedType(typeof(FISAlsarenDopplerPhysicalCoordinate), nameof(FISPhysicalCoordinateType.Doppler))]
+    [JsonDerivedType(typeof(FISAlsarenTissueTimeMotionPhysicalCoordinate), nameof(FISPhysicalCoordinateType.MotionModeTissue))]
+    [JsonDerivedType(typeof(FISAlsarenMAMPhysicalCoordinate), nameof(FISPhysicalCoordinateType.MAM))]
+    [JsonDerivedType(typeof(FISAlsarenPWVPhysicalCoordinate), nameof(FISPhysicalCoordinateType.PWV))]
     public abstract class FISAlsarenPhysicalCoordinate
     {
         public abstract FISPhysicalCoordinateType Type { get; }

@@ -1,10 +1,14 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace FISLib.Vid.Visuals
 {
     /// <summary>
-    /// 图像的视图：显示布局、位置与成像模式
+    /// 图像的视图：显示布局、位置与成像模式（JSON中以$type区分2D/3D视图）
     /// </summary>
+    [JsonDerivedType(typeof(FISAlsarenVisual), "Visual")]
+    [JsonDerivedType(typeof(FISAlsaren2DVisual), "2D")]
+    [JsonDerivedType(typeof(FISAlsaren3DVisual), "3D")]
     public class FISAlsarenVisual
     {
         public FISAlsarenDisplayMode DisplayMode { get; set; }
