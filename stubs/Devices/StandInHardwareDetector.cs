@@ -1,6 +1,6 @@
 // Stand-in for the platform host's hardware detector (the machine's cameras, microphones and speakers): a fixed small list of
 // devices, volumes and mutes that hold what was set, a camera preview of computed BGRA pixels at the camera's size, and mic/speaker
-// tests that report computed levels. The FIS program hands it in: CrossPlatformHelper.Instance.HardwareDetector = new StandInHardwareDetector().
+// tests that report computed levels (preview and tests each on a thread of their own). The FIS program hands it in: CrossPlatformHelper.Instance.HardwareDetector = new StandInHardwareDetector().
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Threading.Tasks;
 using Alsaren.IUS.Common.Log;
 using Alsaren.vCloud.FIS.CrossPlatform.Common.Enum;
 using Alsaren.vCloud.FIS.CrossPlatform.Common.Hardware;
@@ -35,9 +34,9 @@ namespace Devices
 
         private readonly Dictionary<EnumHardwareType, HardwareInfo> _currentDevices = new Dictionary<EnumHardwareType, HardwareInfo>();
         private CancellationTokenSource _previewCts;
-        private Task _previewTask;
-        private Timer _micTestTimer;
-        private Timer _speakerTestTimer;
+        private Thread _previewThread;
+        private LevelReporter _micTest;
+        private LevelReporter _speakerTest;
 
         public event EventHandler<uint> MicVolumeUpdated;
 
@@ -82,7 +81,8 @@ namespace Devices
             lock (_lock)
             {
                 _previewCts = cts;
-                _previewTask = Task.Run(() => RunPreview(capability.Width, capability.Height, Math.Max(1, capability.Framerate), seed, cts.Token));
+                _previewThread = new Thread(() => RunPreview(capability.Width, capability.Height, Math.Max(1, capability.Framerate), seed, cts.Token)) { IsBackground = true, Name = "Stand-in camera preview" };
+                _previewThread.Start();
             }
 
             Logger.WriteLineInfo($"StandInHardwareDetector camera preview started: {camera.Id} {capability.Width}x{capability.Height}@{capability.Framerate}");
@@ -91,13 +91,13 @@ namespace Devices
         public void StopCameraPreview()
         {
             CancellationTokenSource cts;
-            Task task;
+            Thread thread;
             lock (_lock)
             {
                 cts = _previewCts;
-                task = _previewTask;
+                thread = _previewThread;
                 _previewCts = null;
-                _previewTask = null;
+                _previewThread = null;
             }
 
             if (cts == null)
@@ -106,9 +106,9 @@ namespace Devices
             }
 
             cts.Cancel();
-            if (task.Id != Task.CurrentId)
+            if (thread != Thread.CurrentThread)
             {
-                task.Wait(2000);
+                thread.Join(2000);
             }
 
             Logger.WriteLineInfo("StandInHardwareDetector camera preview stopped");
@@ -153,7 +153,7 @@ namespace Devices
             }
 
             var watch = Stopwatch.StartNew();
-            var timer = new Timer(_ =>
+            var test = new LevelReporter("Stand-in mic test", () =>
             {
                 uint level;
                 lock (_lock)
@@ -166,20 +166,22 @@ namespace Devices
             });
             lock (_lock)
             {
-                _micTestTimer = timer;
+                _micTest = test;
             }
 
-            timer.Change(0, TestIntervalMs);
             Logger.WriteLineInfo($"StandInHardwareDetector mic test started: {id} -> {speakerId}");
         }
 
         public void StopMicTest()
         {
+            LevelReporter test;
             lock (_lock)
             {
-                _micTestTimer?.Dispose();
-                _micTestTimer = null;
+                test = _micTest;
+                _micTest = null;
             }
+
+            test?.Dispose();
         }
 
         /// <summary>
@@ -208,7 +210,7 @@ namespace Devices
             }
 
             var position = 0;
-            var timer = new Timer(_ =>
+            var test = new LevelReporter("Stand-in speaker test", () =>
             {
                 uint level;
                 lock (_lock)
@@ -222,20 +224,22 @@ namespace Devices
             });
             lock (_lock)
             {
-                _speakerTestTimer = timer;
+                _speakerTest = test;
             }
 
-            timer.Change(0, TestIntervalMs);
             Logger.WriteLineInfo($"StandInHardwareDetector speaker test started: {id} plays {audioFilePath}");
         }
 
         public void StopSpeakerTest()
         {
+            LevelReporter test;
             lock (_lock)
             {
-                _speakerTestTimer?.Dispose();
-                _speakerTestTimer = null;
+                test = _speakerTest;
+                _speakerTest = null;
             }
+
+            test?.Dispose();
         }
 
         public HardwareInfo GetCurrentCameraDevice()
@@ -396,6 +400,42 @@ namespace Devices
             finally
             {
                 Marshal.FreeHGlobal(buffer);
+            }
+        }
+
+        /// <summary>
+        /// Runs a report every 100 ms on a thread of its own until disposed: one report at a time, however long its handlers take.
+        /// </summary>
+        private sealed class LevelReporter : IDisposable
+        {
+            private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+
+            public LevelReporter(string name, Action report)
+            {
+                new Thread(() =>
+                {
+                    while (!_cts.IsCancellationRequested)
+                    {
+                        try
+                        {
+                            report();
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.WriteLineError($"StandInHardwareDetector {name} handler Error:{ex}");
+                        }
+
+                        _cts.Token.WaitHandle.WaitOne(TestIntervalMs);
+                    }
+                }) { IsBackground = true, Name = name }.Start();
+            }
+
+            /// <summary>
+            /// Stops the reports without waiting for one under way (as a timer's Dispose).
+            /// </summary>
+            public void Dispose()
+            {
+                _cts.Cancel();
             }
         }
 

@@ -2,7 +2,8 @@
 // ILiveVideoV2 for the new one). Camera preview gives computed frames at the camera's size (size event first); live on starts a
 // stand-in stream kept on the in-process vCloudStandInServer, which takes the ultrasound images handed to ImageDataCapturer and
 // reports its status and size through LiveNotification. Brands, models and resolutions come from a plain table; capture and record
-// write files of the stream's frames (BMP, raw frames) and recorded files go up to the stand-in server (the rest on ReUploadRestVid).
+// write files of the stream's frames (BMP, raw frames) and recorded files go up to the stand-in server (those left behind, e.g. by a
+// connection lost while recording, on ReUploadRestVid).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -109,7 +110,6 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         };
 
         private readonly object _lock = new object();
-        private readonly List<string> _restVids = new List<string>();
         private readonly Timer _timer;
         private int _frameNumber;
         private int _ticking;
@@ -257,7 +257,6 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 _recordWriter.Dispose();
                 _recordWriter = null;
                 path = _recordPath;
-                _restVids.Add(path);
                 EnsureTimer();
             }
             Logger.WriteLineInfo($"LiveVideo stand-in: record {path} stopped{(isTimeOut ? " by time limit" : string.Empty)}");
@@ -266,33 +265,25 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         }
 
         /// <summary>
-        /// 上传还没上传的录像文件
+        /// 上传录像目录中还没上传到服务器的录像文件（正在录的除外，例如录像中断线留下的）
         /// </summary>
         public void ReUploadRestVid()
         {
-            List<string> rest;
+            var folder = StandInVideo.FolderOf(Terminal, "LiveVideoRecord");
+            if (IsDisposed || !vCloudStandInServer.Instance.IsLogon(Terminal) || !Directory.Exists(folder))
+            {
+                return;
+            }
+            string recording;
             lock (_lock)
             {
-                rest = _restVids.ToList();
+                recording = _recordWriter != null ? _recordPath : null;
             }
-            foreach (var path in rest)
+            var uploaded = new HashSet<string>(vCloudStandInServer.Instance.GetFiles(Terminal.UniqueId).Select(f => f.FileName));
+            foreach (var path in Directory.GetFiles(folder, "*.rawvideo").Where(p => p != recording && !uploaded.Contains(Path.GetFileName(p))))
             {
-                if (!File.Exists(path))
-                {
-                    lock (_lock)
-                    {
-                        _restVids.Remove(path);
-                    }
-                    continue;
-                }
-                if (vCloudStandInServer.Instance.IsLogon(Terminal))
-                {
-                    vCloudStandInServer.Instance.StoreFile(Terminal.UniqueId, Path.GetFileName(path), File.ReadAllBytes(path));
-                    lock (_lock)
-                    {
-                        _restVids.Remove(path);
-                    }
-                }
+                vCloudStandInServer.Instance.StoreFile(Terminal.UniqueId, Path.GetFileName(path), File.ReadAllBytes(path));
+                Logger.WriteLineInfo($"LiveVideo stand-in: record {path} uploaded");
             }
         }
 
