@@ -121,6 +121,7 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         private ImageSize _liveSize = new ImageSize(0, 0);
         private CaptureDataInfo _lastImage;
         private BinaryWriter _recordWriter;
+        private bool _recordedSinceTick;
         private string _recordPath;
 
         public LiveVideoFeature(vCloudTerminalBase terminal) : base(terminal, TerminalFeatureType.LiveVideo)
@@ -365,6 +366,7 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 _recordWriter?.Write(e.Width);
                 _recordWriter?.Write(e.Height);
                 _recordWriter?.Write(e.Data);
+                _recordedSinceTick = _recordWriter != null;
             }
             vCloudStandInServer.Instance.SetLiveStatus(Terminal.UniqueId, true, e.Width, e.Height, true);
             if (sizeChanged)
@@ -424,13 +426,15 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 {
                     preview = StandInVideo.MakeFrame(_previewSize.Width, _previewSize.Height, _frameNumber, (_previewCameraId ?? string.Empty).Length);
                 }
-                if (_recordWriter != null && _lastImage == null)
+                // 录像：两帧之间没有新的超声图像时记下当前画面
+                if (_recordWriter != null && !_recordedSinceTick)
                 {
                     var frame = CurrentStreamFrame(out var size);
                     _recordWriter.Write(size.Width);
                     _recordWriter.Write(size.Height);
                     _recordWriter.Write(frame);
                 }
+                _recordedSinceTick = false;
             }
             if (preview != null)
             {
