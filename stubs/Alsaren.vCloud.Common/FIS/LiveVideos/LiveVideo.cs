@@ -2,7 +2,8 @@
 // ILiveVideoV2 for the new one). Camera preview gives computed frames at the camera's size (size event first); live on starts a
 // stand-in stream kept on the in-process vCloudStandInServer, which takes the ultrasound images handed to ImageDataCapturer and
 // reports its status and size through LiveNotification. Brands, models and resolutions come from a plain table; capture and record
-// write files of the stream's frames (BMP, raw frames) and recorded files go up to the stand-in server (the rest on ReUploadRestVid).
+// write files of the stream's frames (BMP, raw frames) and recorded files go up to the stand-in server (those left behind, e.g. by a
+// connection lost while recording, on ReUploadRestVid).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -109,7 +110,6 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         };
 
         private readonly object _lock = new object();
-        private readonly List<string> _restVids = new List<string>();
         private readonly Timer _timer;
         private int _frameNumber;
         private int _ticking;
@@ -121,6 +121,7 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         private ImageSize _liveSize = new ImageSize(0, 0);
         private CaptureDataInfo _lastImage;
         private BinaryWriter _recordWriter;
+        private bool _recordedSinceTick;
         private string _recordPath;
 
         public LiveVideoFeature(vCloudTerminalBase terminal) : base(terminal, TerminalFeatureType.LiveVideo)
@@ -257,7 +258,6 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 _recordWriter.Dispose();
                 _recordWriter = null;
                 path = _recordPath;
-                _restVids.Add(path);
                 EnsureTimer();
             }
             Logger.WriteLineInfo($"LiveVideo stand-in: record {path} stopped{(isTimeOut ? " by time limit" : string.Empty)}");
@@ -266,33 +266,25 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
         }
 
         /// <summary>
-        /// 上传还没上传的录像文件
+        /// 上传录像目录中还没上传到服务器的录像文件（正在录的除外，例如录像中断线留下的）
         /// </summary>
         public void ReUploadRestVid()
         {
-            List<string> rest;
+            var folder = StandInVideo.FolderOf(Terminal, "LiveVideoRecord");
+            if (IsDisposed || !vCloudStandInServer.Instance.IsLogon(Terminal) || !Directory.Exists(folder))
+            {
+                return;
+            }
+            string recording;
             lock (_lock)
             {
-                rest = _restVids.ToList();
+                recording = _recordWriter != null ? _recordPath : null;
             }
-            foreach (var path in rest)
+            var uploaded = new HashSet<string>(vCloudStandInServer.Instance.GetFiles(Terminal.UniqueId).Select(f => f.FileName));
+            foreach (var path in Directory.GetFiles(folder, "*.rawvideo").Where(p => p != recording && !uploaded.Contains(Path.GetFileName(p))))
             {
-                if (!File.Exists(path))
-                {
-                    lock (_lock)
-                    {
-                        _restVids.Remove(path);
-                    }
-                    continue;
-                }
-                if (vCloudStandInServer.Instance.IsLogon(Terminal))
-                {
-                    vCloudStandInServer.Instance.StoreFile(Terminal.UniqueId, Path.GetFileName(path), File.ReadAllBytes(path));
-                    lock (_lock)
-                    {
-                        _restVids.Remove(path);
-                    }
-                }
+                vCloudStandInServer.Instance.StoreFile(Terminal.UniqueId, Path.GetFileName(path), File.ReadAllBytes(path));
+                Logger.WriteLineInfo($"LiveVideo stand-in: record {path} uploaded");
             }
         }
 
@@ -374,6 +366,7 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 _recordWriter?.Write(e.Width);
                 _recordWriter?.Write(e.Height);
                 _recordWriter?.Write(e.Data);
+                _recordedSinceTick = _recordWriter != null;
             }
             vCloudStandInServer.Instance.SetLiveStatus(Terminal.UniqueId, true, e.Width, e.Height, true);
             if (sizeChanged)
@@ -433,13 +426,15 @@ namespace Alsaren.vCloud.Common.FIS.LiveVideos
                 {
                     preview = StandInVideo.MakeFrame(_previewSize.Width, _previewSize.Height, _frameNumber, (_previewCameraId ?? string.Empty).Length);
                 }
-                if (_recordWriter != null && _lastImage == null)
+                // 录像：两帧之间没有新的超声图像时记下当前画面
+                if (_recordWriter != null && !_recordedSinceTick)
                 {
                     var frame = CurrentStreamFrame(out var size);
                     _recordWriter.Write(size.Width);
                     _recordWriter.Write(size.Height);
                     _recordWriter.Write(frame);
                 }
+                _recordedSinceTick = false;
             }
             if (preview != null)
             {
