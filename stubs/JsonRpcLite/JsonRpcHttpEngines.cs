@@ -128,8 +128,11 @@ namespace JsonRpcLite.Network
         {
             using (var content = new StringContent(requestBody, Encoding.UTF8, "application/json"))
             {
-                var response = _httpClient.PostAsync(_url + serviceName, content).GetAwaiter().GetResult();
-                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                using (var response = _httpClient.Send(new HttpRequestMessage(HttpMethod.Post, _url + serviceName) { Content = content }))
+                using (var reader = new StreamReader(response.Content.ReadAsStream(), Encoding.UTF8))
+                {
+                    return reader.ReadToEnd();
+                }
             }
         }
 

@@ -1,9 +1,10 @@
 // Stand-in for the ultrasound software: starts the FIS program as the ultrasound software does, pairs with it over
 // PipeForFISExeBootUpCheck (Windows), serves IFISNotificationService on 127.0.0.1:8091 printing each notification
-// as a JSON line, and runs until stopped (Ctrl+C). When it ends, FIS's watchdog closes FIS.
+// as a JSON line, and runs until stopped (Ctrl+C or SIGTERM). When it ends, FIS's watchdog closes FIS.
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -67,16 +68,24 @@ namespace UltrasoundSoftware
                 e.Cancel = true;
                 stop.Set();
             };
-            fis.EnableRaisingEvents = true;
-            fis.Exited += (sender, e) => stop.Set();
-            stop.Wait();
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, c =>
+            {
+                c.Cancel = true;
+                stop.Set();
+            }))
+            {
+                fis.EnableRaisingEvents = true;
+                fis.Exited += (sender, e) => stop.Set();
+                stop.Wait();
+            }
 
+            // On Windows FIS's watchdog closes FIS once this process has ended.
             if (!fis.HasExited && platform != FISPlatform.Windows)
             {
                 fis.Kill();
+                fis.WaitForExit();
             }
 
-            fis.WaitForExit(10000);
             notificationServer.Stop();
             Console.WriteLine("Ultrasound software stand-in stopped");
             return 0;
