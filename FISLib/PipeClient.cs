@@ -35,19 +35,14 @@ namespace FISLib
         public string PipeName { get; }
 
         /// <summary>
-        /// 对端是否为Mac平台（.NET在Mac/Linux上的命名管道即Unix Socket，管道名称不变）
-        /// </summary>
-        public bool IsMac { get; }
-
-        /// <summary>
         /// 管道内部日志
         /// </summary>
         public event EventHandler<FISLogEventArgs> LogMsgThrow;
 
+        /// <param name="isMac">对端是否为Mac平台：.NET在Mac/Linux上的命名管道即Unix Socket，管道名称不变，无需区分</param>
         public PipeClient(string pipeName, bool isMac)
         {
             PipeName = pipeName;
-            IsMac = isMac;
         }
 
         /// <summary>
