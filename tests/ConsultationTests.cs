@@ -35,6 +35,7 @@ namespace FIS.Tests
                 var camera = host.Service<IHardwareService>().GetCameraList().First().Id;
                 Assert.Equal(FISLiveStates.Success, consultation.AcceptConsultation(camera, null, null));
                 Assert.Equal(FISLiveStates.Live, consultation.GetCurrentConsultationLiveStates());
+                Assert.Equal(FISLiveStates.Error, consultation.RequestEmergencyConsultation(camera, null, null));
 
                 Assert.Equal(RemoteFrameLength, ReceiveFrame(host, platform, expert.Id).Length);
                 var sizeChanged = platform == FISPlatform.Windows ? FISNotificationType.RemoteImageSizeChagned : FISNotificationType.RemoteImageSizeChanged;

@@ -31,13 +31,14 @@ namespace FIS.Tests
                 var speaker = hardware.GetSpeakerList().Last();
                 // Without a current mic Windows refuses its volume; Android sets the first mic's.
                 Assert.Equal(platform == FISPlatform.Android, hardware.SetCurrentMicVolume(10).IsSuccess);
-                hardware.SetCurrentHardwareDeviceForConsultation(camera, hardware.GetMicList().First(), speaker);
+                var mic = hardware.GetMicList().Last();
+                hardware.SetCurrentHardwareDeviceForConsultation(camera, mic, speaker);
                 Assert.True(hardware.SetCurrentMicVolume(30).IsSuccess);
                 host.WaitForNotification(micChanged, p => (p.ValueKind == JsonValueKind.Number ? p : p.GetProperty("Volume")).GetUInt32() == 30);
                 Assert.True(hardware.SetCurrentSpeakerMute(true).IsSuccess);
                 Assert.True(hardware.GetSpeakerList().Single(s => s.Id == speaker.Id).IsMute);
                 var current = hardware.GetCurrentHardwareInfo();
-                Assert.Equal(camera.Id, current.CameraInfo.Id);
+                Assert.Equal((camera.Id, mic.Id, speaker.Id), (current.CameraInfo.Id, current.MicInfo.Id, current.SpeakerInfo.Id));
                 Assert.Equal(30u, current.MicInfo.Volume);
 
                 hardware.StartCameraPreview(camera.Id);

@@ -111,6 +111,30 @@ namespace FIS.Tests
         }
 
         [Fact]
+        public void StoppingASecondOldServerDownloadLeavesTheFirstOneToFinish()
+        {
+            using (var host = new FisHost())
+            {
+                host.Connect(9096);
+                var upgrader = host.Service<IUpgraderService>();
+                var data = Bytes(4000000, 8);
+                var package = Server.PublishUpgradePackage("9.9.8", UpgradePlatform.Android, data, uniqueCode: "US-UPG-3");
+                var first = Path.Combine(host.Folder, "first.bin");
+                var second = Path.Combine(host.Folder, "second.bin");
+
+                upgrader.DownloadPackage(package.FileToken, first);
+                host.WaitForNotification(FISNotificationType.DownloadProgressChanged, p => p.GetDouble() > 0 && p.GetDouble() < 1);
+                upgrader.DownloadPackage(package.FileToken, second);
+                upgrader.StopDownload();
+
+                WaitForUpgradeEnd(host, 3);
+                WaitForUpgradeEnd(host, 2);
+                Assert.Equal(data, File.ReadAllBytes(first));
+                Assert.False(File.Exists(second));
+            }
+        }
+
+        [Fact]
         public void UploadedFileIsDownloadedBackWholeAndInParts()
         {
             using (var host = new FisHost())

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FISLib;
 using FISLib.Vid;
 using FISLib.Vid.TransVid;
@@ -57,9 +58,13 @@ namespace FIS.Tests
                 var extended = vid.ConvertTransVidExtendedDataToBytes(new TransVidExtendedData(new List<FISVidTag> { new FISVidTag(0x10, 0x20) }, new List<TransVidValue> { new TransVidValue(FISValueType.String, "Liver") }));
                 using (var toFis = UltrasoundEnd.Sending(host, platform, "Vid", id))
                 {
+                    // Both images' bytes wait in FIS before the calls take them, first come first taken.
                     Assert.True(toFis.Send(Pixels(7)));
+                    Assert.True(toFis.Send(Pixels(8)));
+                    Thread.Sleep(300);
                     var area = new FISAlsarenTissue3DArea(new FISAlsarenRect(1, 3, 2, 6), 0.1, new FISAlsarenPoint(1, 2), FISAlsaren3DAreaIndicator.Volume);
                     Assert.Equal(1, vid.AddImageToVID(id, new TransAlsarenImage(0, 4, 2, 32) { V3DVisuals = { new TransAlsaren3DVisual { Tissue3DAreas = { area } } } }));
+                    Assert.Equal(2, vid.AddImageToVID(id, new TransAlsarenImage(1, 4, 2, 32) { V2DVisuals = { new TransAlsaren2DVisual { ConvexTissuePhysicalCoordinates = { [FISAlsarenVisualAreaType.Tissue] = null } } } }));
                     Assert.True(toFis.Send(extended));
                     Assert.True(vid.SetExtendedData(id, extended.Length));
                 }
@@ -71,6 +76,8 @@ namespace FIS.Tests
                 {
                     Assert.Equal(4, Assert.Single(Assert.Single(vid.GetImage(read.Id, 0).V3DVisuals).Tissue3DAreas).Bounds.Height);
                     Assert.Equal(Pixels(7), fromFis.Next());
+                    Assert.Empty(Assert.Single(vid.GetImage(read.Id, 1).V2DVisuals).ConvexTissuePhysicalCoordinates);
+                    Assert.Equal(Pixels(8), fromFis.Next());
                 }
 
                 // VCE: camera images the same way; its bytes make a second VCE object that holds them.

@@ -62,7 +62,7 @@ namespace FISIMPL
 
                 if (string.IsNullOrEmpty(fisFolderDirectory))
                 {
-                    System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(fisLogBaseDirectory);
+                    System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(FISLogBasePath);
                     fisFolderDirectory = di.Parent.FullName;
                 }
 
@@ -138,6 +138,8 @@ namespace FISIMPL
             {
                 Log.WriteLineError(string.Format("FISIMPL Start Error,{0}", ex));
                 DisposePipeServer();
+                DisposeAllService();
+                AppDomain.CurrentDomain.UnhandledException -= OnDomainOnUnhandledException;
                 throw;
             }
         }
@@ -281,6 +283,7 @@ namespace FISIMPL
         public static void Stop()
         {
             Log.WriteLineInfo("FISIMPL Stop Invoke");
+            _cancellationTokenSource?.Cancel();
 
             DisposeAllService();
 
@@ -359,10 +362,10 @@ namespace FISIMPL
                 return;
             }
 
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
             _checkUltrasoundExeTask = new System.Threading.Tasks.Task(() =>
             {
-                while (!_cancellationTokenSource.IsCancellationRequested)
+                while (!cancellationTokenSource.IsCancellationRequested)
                 {
                     try
                     {
@@ -370,7 +373,7 @@ namespace FISIMPL
                         if (!result)
                         {
                             Log.WriteLineError("FISMPL checkUltrasoundExe Task:The UltrasoundExe is not Exist,it will Close");
-                            _cancellationTokenSource.Cancel();
+                            cancellationTokenSource.Cancel();
 
                             // 强关 TRTCClient
                             ProcessHelper.FinishProcessByName("Alsaren.FIS.TRTCClient");
@@ -391,7 +394,7 @@ namespace FISIMPL
                         Log.WriteLineError(string.Format("CheckUltrasoundExe Task Error:{0}", ex));
                     }
                 }
-            }, _cancellationTokenSource.Token);
+            }, cancellationTokenSource.Token);
 
             _checkUltrasoundExeTask.Start();
 

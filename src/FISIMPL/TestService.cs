@@ -138,12 +138,13 @@ namespace FISIMPL
                     return;
                 }
 
-                _cts = new CancellationTokenSource();
+                var cts = _cts = new CancellationTokenSource();
+                var vCloudServiceTest = _vCloudServiceTest;
                 Task.Run(() =>
                 {
                     try
                     {
-                        _vCloudServiceTest.Execute(_cts, enableRemedicalService, enableLiveUsService, terminalName);
+                        vCloudServiceTest.Execute(cts, enableRemedicalService, enableLiveUsService, terminalName);
                     }
                     catch (Exception exc)
                     {
@@ -236,12 +237,13 @@ namespace FISIMPL
                     return;
                 }
 
-                _cts = new CancellationTokenSource();
+                var cts = _cts = new CancellationTokenSource();
+                var vCloudServiceTest = _vCloudServiceTest;
                 Task.Run(() =>
                 {
                     try
                     {
-                        _vCloudServiceTest.Skip(_cts);
+                        vCloudServiceTest.Skip(cts);
                     }
                     catch (Exception exc)
                     {
@@ -266,12 +268,13 @@ namespace FISIMPL
                     return;
                 }
 
-                _cts = new CancellationTokenSource();
+                var cts = _cts = new CancellationTokenSource();
+                var vCloudServiceTest = _vCloudServiceTest;
                 Task.Run(() =>
                 {
                     try
                     {
-                        _vCloudServiceTest.Retry(_cts);
+                        vCloudServiceTest.Retry(cts);
                     }
                     catch (Exception exc)
                     {

@@ -1115,9 +1115,12 @@ namespace FISIMPL
                     return;
                 }
 
-                if (_muteVideoUserList.Contains(id))
+                lock (_lock)
                 {
-                    return;
+                    if (_muteVideoUserList.Contains(id))
+                    {
+                        return;
+                    }
                 }
 
                 if (!_remoteVideoPipeClientList.ContainsKey(id))
@@ -1706,7 +1709,7 @@ namespace FISIMPL
                             fisEmergencyConsultationResult = FISLiveStates.Success;
                             break;
                         case EnumEmergencyConsultationResult.ErrorInProgress:
-                            fisEmergencyConsultationResult = FISLiveStates.LiveRequestSuccess;
+                            fisEmergencyConsultationResult = FISLiveStates.Error;
                             break;
                         case EnumEmergencyConsultationResult.ErrorNoUserFound:
                             fisEmergencyConsultationResult = FISLiveStates.Calling;

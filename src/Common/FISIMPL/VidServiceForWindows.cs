@@ -24,7 +24,7 @@ namespace FISIMPL
 				{
 					_pipeClientList = new ConcurrentDictionary<string, PipeClient>();
 					_pipeServerList = new ConcurrentDictionary<string, PipeServer>();
-					_pipeServerReceiveCache = new ConcurrentDictionary<string, ConcurrentStack<byte[]>>();
+					_pipeServerReceiveCache = new ConcurrentDictionary<string, ConcurrentQueue<byte[]>>();
 				}
 			}
 			catch (Exception ex)
@@ -87,7 +87,7 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoImageData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentStack<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
 					{
 						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
 					}
@@ -137,7 +137,7 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoImageData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentStack<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
 					{
 						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
 					}
@@ -182,7 +182,7 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoCameraExtendedData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentStack<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
 					{
 						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
 					}
@@ -227,7 +227,7 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoCameraExtendedData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentStack<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
 					{
 						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
 					}
@@ -252,7 +252,7 @@ namespace FISIMPL
 					Logger.WriteLineError("SetExtendedData PipeServerReceiveCache Doesn't contain Id:" + fisAlsarenImageDataId + ",");
 					return false;
 				}
-				while (!this._pipeServerReceiveCache[fisAlsarenImageDataId].TryPop(out array) && num < 100)
+				while (!this._pipeServerReceiveCache[fisAlsarenImageDataId].TryDequeue(out array) && num < 100)
 				{
 					Thread.Sleep(10);
 					num++;
@@ -388,7 +388,7 @@ namespace FISIMPL
 					Logger.WriteLineError("AddImageToVID PipeServerReceiveCache Doesn't contain Id:" + id + ",");
 					return -1;
 				}
-				while (!this._pipeServerReceiveCache[id].TryPop(out array) && num < 50)
+				while (!this._pipeServerReceiveCache[id].TryDequeue(out array) && num < 50)
 				{
 					Thread.Sleep(10);
 					num++;
@@ -469,7 +469,7 @@ namespace FISIMPL
 				}
 				else
 				{
-					this._pipeServerReceiveCache[text].Push(e);
+					this._pipeServerReceiveCache[text].Enqueue(e);
 				}
 			}
 			catch (Exception ex)
@@ -489,7 +489,7 @@ namespace FISIMPL
 					Logger.WriteLineError("AddImageToVCE PipeServerReceiveCache Doesn't contain Id:" + id + ",");
 					return -1;
 				}
-				while (!this._pipeServerReceiveCache[id].TryPop(out array) && num < 50)
+				while (!this._pipeServerReceiveCache[id].TryDequeue(out array) && num < 50)
 				{
 					Thread.Sleep(10);
 					num++;
@@ -651,8 +651,8 @@ namespace FISIMPL
 						pipeClient.Dispose();
 						pipeClient.LogMsgThrow -= this.OnLogMsgThrow;
 					}
-					ConcurrentStack<byte[]> concurrentStack;
-					this._pipeServerReceiveCache.TryRemove(id, out concurrentStack);
+					ConcurrentQueue<byte[]> concurrentQueue;
+					this._pipeServerReceiveCache.TryRemove(id, out concurrentQueue);
 				}
 				AlsarenImageData alsarenImageData;
 				if (this._alsarenImageDataList.TryRemove(id, out alsarenImageData))
@@ -688,8 +688,8 @@ namespace FISIMPL
 						pipeClient.Dispose();
 						pipeClient.LogMsgThrow -= this.OnLogMsgThrow;
 					}
-					ConcurrentStack<byte[]> concurrentStack;
-					this._pipeServerReceiveCache.TryRemove(id, out concurrentStack);
+					ConcurrentQueue<byte[]> concurrentQueue;
+					this._pipeServerReceiveCache.TryRemove(id, out concurrentQueue);
 				}
 				AlsarenCameraExtendedData alsarenCameraExtendedData;
 				if (this._alsarenCameraExtendedDataList.TryRemove(id, out alsarenCameraExtendedData))
@@ -791,8 +791,8 @@ namespace FISIMPL
 					this._pipeServerList.Clear();
 					foreach (string text3 in this._pipeServerReceiveCache.Keys.ToArray<string>())
 					{
-						ConcurrentStack<byte[]> concurrentStack;
-						this._pipeServerReceiveCache.TryRemove(text3, out concurrentStack);
+						ConcurrentQueue<byte[]> concurrentQueue;
+						this._pipeServerReceiveCache.TryRemove(text3, out concurrentQueue);
 					}
 					this._pipeServerReceiveCache.Clear();
 				}
@@ -833,6 +833,6 @@ namespace FISIMPL
 
 		private readonly ConcurrentDictionary<string, PipeServer> _pipeServerList;
 
-		private readonly ConcurrentDictionary<string, ConcurrentStack<byte[]>> _pipeServerReceiveCache;
+		private readonly ConcurrentDictionary<string, ConcurrentQueue<byte[]>> _pipeServerReceiveCache;
 	}
 }

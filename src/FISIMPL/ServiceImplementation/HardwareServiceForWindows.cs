@@ -224,6 +224,7 @@ namespace FISIMPL
             catch (Exception ex)
             {
                 Logger.WriteLineError($"HardwareServiceForWindows SetMicVolume Error:{ex}");
+                throw;
             }
            
         }
@@ -243,6 +244,7 @@ namespace FISIMPL
             catch (Exception ex)
             {
                 Logger.WriteLineError($"HardwareServiceForWindows SetSpeakerVolume Error:{ex}");
+                throw;
             }
            
         }
@@ -328,6 +330,7 @@ namespace FISIMPL
             catch (Exception ex)
             {
                 Logger.WriteLineError($"HardwareServiceForWindows SetSpeakerMute Error:{ex}");
+                throw;
             }
 
             
@@ -348,6 +351,7 @@ namespace FISIMPL
             catch (Exception ex)
             {
                 Logger.WriteLineError($"HardwareServiceForWindows SetMicMute Error:{ex}");
+                throw;
             }
            
         }

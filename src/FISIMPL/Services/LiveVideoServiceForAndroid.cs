@@ -175,7 +175,7 @@ namespace FISIMPL
             {
                 byte[] data = null;
 
-                for (int i = 0; (!_byteImageCache.TryPop(out data)) && (i < 50); i++)
+                for (int i = 0; (!_byteImageCache.TryDequeue(out data)) && (i < 50); i++)
                 {
                     Thread.Sleep(10);
                 }
@@ -442,7 +442,7 @@ namespace FISIMPL
 
         private void OnDataReceived(object sender, byte[] e)
         {
-            _byteImageCache.Push(e);
+            _byteImageCache.Enqueue(e);
         }
 
         private ILiveVideo _liveVideo;
@@ -450,6 +450,6 @@ namespace FISIMPL
         private FileTransferReader _fileReaderForLiveVideoUltrasoundImage;
         private FileTransferWriter _fileWriterForLiveVideoCameraPreviewImage;
         private FISImageFrameData _imageFrameData;
-        private readonly ConcurrentStack<byte[]> _byteImageCache = new ConcurrentStack<byte[]>();
+        private readonly ConcurrentQueue<byte[]> _byteImageCache = new ConcurrentQueue<byte[]>();
     }
 }

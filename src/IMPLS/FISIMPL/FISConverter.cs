@@ -2204,7 +2204,7 @@ namespace FISIMPL
                 {
                     var type = item.Key;
                     var physicalCoordinate = ConvertAlsarenPhysicalCoordinateToFISAlsarenPhysicalCoordinate(item.Value);
-                    switch (physicalCoordinate.Type)
+                    switch (physicalCoordinate?.Type)
                     {
                         case FISPhysicalCoordinateType.ConvexTissue:
                             fisV2D.ConvexTissuePhysicalCoordinates.Add(type, (FISAlsarenConvexTissuePhysicalCoordinate)physicalCoordinate);

@@ -23,7 +23,7 @@ namespace FISIMPL
         private PipeClient _pipeClient;
         private PipeServer _pipeServer;
         private FISImageFrameData _imageFrameData;
-        private readonly ConcurrentStack<byte[]> _byteImageCache = new ConcurrentStack<byte[]>();
+        private readonly ConcurrentQueue<byte[]> _byteImageCache = new ConcurrentQueue<byte[]>();
 
         #region public method/event
 
@@ -157,7 +157,7 @@ namespace FISIMPL
 
         private void OnDataReceived(object sender, byte[] e)
         {
-            _byteImageCache.Push(e);
+            _byteImageCache.Enqueue(e);
         }
 
         public void ChangeCameraSetting(CameraSetting cameraSetting)
@@ -325,7 +325,7 @@ namespace FISIMPL
                 byte[] bImage = null;
 
                 var tryNum = 0;
-                while (!_byteImageCache.TryPop(out bImage) && tryNum < 50)
+                while (!_byteImageCache.TryDequeue(out bImage) && tryNum < 50)
                 {
                     System.Threading.Thread.Sleep(10);
                     tryNum++;

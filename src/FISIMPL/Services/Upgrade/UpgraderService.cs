@@ -111,15 +111,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _cts = new CancellationTokenSource();
+                    var cts = _cts = new CancellationTokenSource();
                     Task.Run(() =>
                     {
                         try
                         {
                             _upgrader.DownloadPackage(fileToken, packagePath,
                                 progress => OnDownloadProgressChanged(progress),
-                                _cts);
-                            if (!_cts.IsCancellationRequested)
+                                cts);
+                            if (!cts.IsCancellationRequested)
                             {
                                 OnDownloadProgressChanged(2);
                             }
@@ -154,15 +154,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _cts = new CancellationTokenSource();
+                    var cts = _cts = new CancellationTokenSource();
                     Task.Run(() =>
                     {
                         try
                         {
                             _upgraderV2.DownloadPackage(fileToken, packagePath,
                                 progress => OnDownloadProgressChanged(progress),
-                                _cts);
-                            if (!_cts.IsCancellationRequested)
+                                cts);
+                            if (!cts.IsCancellationRequested)
                             {
                                 OnDownloadProgressChanged(2);
                             }
@@ -302,13 +302,13 @@ namespace FISIMPL
                         return;
                     }
 
-                    _cts = new CancellationTokenSource();
+                    var cts = _cts = new CancellationTokenSource();
                     Task.Run(() =>
                     {
                         try
                         {
-                            _upgrader.DownloadPackage(packagePath, upgradeInfo, progress => OnDownloadProgressChanged(progress), _cts);
-                            if (!_cts.IsCancellationRequested)
+                            _upgrader.DownloadPackage(packagePath, upgradeInfo, progress => OnDownloadProgressChanged(progress), cts);
+                            if (!cts.IsCancellationRequested)
                             {
                                 OnDownloadProgressChanged(2);
                             }
@@ -361,13 +361,13 @@ namespace FISIMPL
                         return;
                     }
 
-                    _cts = new CancellationTokenSource();
+                    var cts = _cts = new CancellationTokenSource();
                     Task.Run(() =>
                     {
                         try
                         {
-                            _upgraderV2.DownloadPackage(packagePath, upgradeInfo, progress => OnDownloadProgressChanged(progress), _cts);
-                            if (!_cts.IsCancellationRequested)
+                            _upgraderV2.DownloadPackage(packagePath, upgradeInfo, progress => OnDownloadProgressChanged(progress), cts);
+                            if (!cts.IsCancellationRequested)
                             {
                                 OnDownloadProgressChanged(2);
                             }

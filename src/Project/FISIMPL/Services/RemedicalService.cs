@@ -100,6 +100,7 @@ namespace FISIMPL
                         return null;
                     }
 
+                    var remedical = _remedical;
                     Task.Run(() =>
                     {
                         try
@@ -107,7 +108,7 @@ namespace FISIMPL
                             // sleep 1s for check data change
                             System.Threading.Thread.Sleep(1000);
                             // upload scan data
-                            _remedical.UploadScanData(tmpScanData);
+                            remedical.UploadScanData(tmpScanData);
                         }
                         catch (Exception ex)
                         {
@@ -141,6 +142,7 @@ namespace FISIMPL
                             return null;
                         }
 
+                        var remedicalV2 = _remedicalV2;
                         Task.Run(() =>
                         {
                             try
@@ -148,7 +150,7 @@ namespace FISIMPL
                                 // sleep 1s for check data change
                                 System.Threading.Thread.Sleep(1000);
                                 // upload scan data
-                                _remedicalV2.UploadScanData(tmpScanData);
+                                remedicalV2.UploadScanData(tmpScanData);
                             }
                             catch (Exception ex)
                             {
@@ -170,6 +172,7 @@ namespace FISIMPL
                                 return null;
                             }
 
+                            var remedicalV2 = _remedicalV2;
                             Task.Run(() =>
                             {
                                 try
@@ -177,7 +180,7 @@ namespace FISIMPL
                                     // sleep 1s for check data change
                                     System.Threading.Thread.Sleep(1000);
                                     // upload scan data
-                                    _remedicalV2.UploadScanData(tmpScanData);
+                                    remedicalV2.UploadScanData(tmpScanData);
                                 }
                                 catch (Exception ex)
                                 {
@@ -198,6 +201,7 @@ namespace FISIMPL
                                 return null;
                             }
 
+                            var remedicalV2 = _remedicalV2;
                             Task.Run(() =>
                             {
                                 try
@@ -205,7 +209,7 @@ namespace FISIMPL
                                     // sleep 1s for check data change
                                     System.Threading.Thread.Sleep(1000);
                                     // upload scan data
-                                    _remedicalV2.UploadScanData(tmpScanData);
+                                    remedicalV2.UploadScanData(tmpScanData);
                                 }
                                 catch (Exception ex)
                                 {

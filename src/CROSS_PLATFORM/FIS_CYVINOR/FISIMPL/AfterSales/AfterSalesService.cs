@@ -263,15 +263,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _downloadCTS = new CancellationTokenSource();
+                    var downloadCTS = _downloadCTS = new CancellationTokenSource();
 
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            _afterSales.GetFile(fileToken, filePath, OnDownloadProgressChanged, _downloadCTS);
-                            if (!_downloadCTS.IsCancellationRequested)
+                            _afterSales.GetFile(fileToken, filePath, OnDownloadProgressChanged, downloadCTS);
+                            if (!downloadCTS.IsCancellationRequested)
                             {
                                 if (File.Exists(filePath))
                                 {
@@ -343,15 +343,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _downloadCTS = new CancellationTokenSource();
+                    var downloadCTS = _downloadCTS = new CancellationTokenSource();
 
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            _afterSalesV2.GetFile(fileToken, filePath, OnDownloadProgressChanged, _downloadCTS);
-                            if (!_downloadCTS.IsCancellationRequested)
+                            _afterSalesV2.GetFile(fileToken, filePath, OnDownloadProgressChanged, downloadCTS);
+                            if (!downloadCTS.IsCancellationRequested)
                             {
                                 if (File.Exists(filePath))
                                 {
@@ -434,15 +434,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _downloadCTS = new CancellationTokenSource();
+                    var downloadCTS = _downloadCTS = new CancellationTokenSource();
 
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            _afterSales.GetLargeFile(fileTokenList, filePath, OnDownloadProgressChanged, _downloadCTS);
-                            if (!_downloadCTS.IsCancellationRequested)
+                            _afterSales.GetLargeFile(fileTokenList, filePath, OnDownloadProgressChanged, downloadCTS);
+                            if (!downloadCTS.IsCancellationRequested)
                             {
                                 if (File.Exists(filePath))
                                 {
@@ -514,15 +514,15 @@ namespace FISIMPL
                         return;
                     }
 
-                    _downloadCTS = new CancellationTokenSource();
+                    var downloadCTS = _downloadCTS = new CancellationTokenSource();
 
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            _afterSalesV2.GetLargeFile(fileTokenList, filePath, OnDownloadProgressChanged, _downloadCTS);
-                            if (!_downloadCTS.IsCancellationRequested)
+                            _afterSalesV2.GetLargeFile(fileTokenList, filePath, OnDownloadProgressChanged, downloadCTS);
+                            if (!downloadCTS.IsCancellationRequested)
                             {
                                 if (File.Exists(filePath))
                                 {
@@ -643,14 +643,14 @@ namespace FISIMPL
                         return;
                     }
 
-                    _uploadCTS = new CancellationTokenSource();
+                    var uploadCTS = _uploadCTS = new CancellationTokenSource();
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            string fileToken = _afterSales.UploadFile(filePath, OnUploadProgressChanged, _uploadCTS);
-                            if (_uploadCTS.IsCancellationRequested)
+                            string fileToken = _afterSales.UploadFile(filePath, OnUploadProgressChanged, uploadCTS);
+                            if (uploadCTS.IsCancellationRequested)
                             {
                                 if (FISIMPL.IsRunningJsonRpcMode)
                                 {
@@ -719,14 +719,14 @@ namespace FISIMPL
                         return;
                     }
 
-                    _uploadCTS = new CancellationTokenSource();
+                    var uploadCTS = _uploadCTS = new CancellationTokenSource();
 
                     Task.Run(() =>
                     {
                         try
                         {
-                            string fileToken = _afterSalesV2.UploadFile(filePath, OnUploadProgressChanged, _uploadCTS);
-                            if (_uploadCTS.IsCancellationRequested)
+                            string fileToken = _afterSalesV2.UploadFile(filePath, OnUploadProgressChanged, uploadCTS);
+                            if (uploadCTS.IsCancellationRequested)
                             {
                                 if (FISIMPL.IsRunningJsonRpcMode)
                                 {

@@ -413,8 +413,8 @@ namespace FISIMPL
                 HardwareInfo currentCameraInfo = _hardwareDetector.GetCurrentCameraDevice();
                 HardwareInfo cameraInfo = _hardwareDetector.GetHardwareList(EnumHardwareType.Camera)
                     .FirstOrDefault(x => x.Id == currentCameraInfo?.Id);
-                HardwareInfo micInfo = _hardwareDetector.GetHardwareList(EnumHardwareType.Mic).FirstOrDefault();
-                HardwareInfo speakerInfo = _hardwareDetector.GetHardwareList(EnumHardwareType.Speaker).FirstOrDefault();
+                HardwareInfo micInfo = _hardwareDetector.GetHardwareList(EnumHardwareType.Mic).FirstOrDefault(x => x.Id == _hardwareDetector.GetCurrentMicDevice()?.Id);
+                HardwareInfo speakerInfo = _hardwareDetector.GetHardwareList(EnumHardwareType.Speaker).FirstOrDefault(x => x.Id == _hardwareDetector.GetCurrentSpeakerDevice()?.Id);
                 if (micInfo != null && micInfo.IsMute)
                 {
                     _hardwareDetector.SetMicMute(null, true);

@@ -890,9 +890,12 @@ namespace FISIMPL
                 {
                     return;
                 }
-                if (_muteVideoUserList.Contains(accountID))
+                lock (_lock)
                 {
-                    return;
+                    if (_muteVideoUserList.Contains(accountID))
+                    {
+                        return;
+                    }
                 }
                 if (!_remoteVideoFileWriterList.ContainsKey(accountID))
                 {

@@ -25,7 +25,7 @@ namespace FISIMPL
         readonly ConcurrentDictionary<string, AlsarenCameraExtendedData> _vinnoCameraExtendedDataList;
         readonly ConcurrentDictionary<string, FileTransferReader> _fileReaderList;
         readonly ConcurrentDictionary<string, FileTransferWriter> _fileWriterList;
-        readonly ConcurrentDictionary<string, ConcurrentStack<byte[]>> _fileReaderReceiveCache;
+        readonly ConcurrentDictionary<string, ConcurrentQueue<byte[]>> _fileReaderReceiveCache;
         #endregion
 
         #region Constructor
@@ -43,7 +43,7 @@ namespace FISIMPL
                 {
                     _fileReaderList = new ConcurrentDictionary<string, FileTransferReader>();
                     _fileWriterList = new ConcurrentDictionary<string, FileTransferWriter>();
-                    _fileReaderReceiveCache = new ConcurrentDictionary<string, ConcurrentStack<byte[]>>();
+                    _fileReaderReceiveCache = new ConcurrentDictionary<string, ConcurrentQueue<byte[]>>();
                 }
             }
             catch (Exception ex)
@@ -107,7 +107,7 @@ namespace FISIMPL
                         CreateNewFileReader(fisVinnoImageData.Id);
                     if (!_fileReaderReceiveCache.ContainsKey(fisVinnoImageData.Id))
                     {
-                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentStack<byte[]>()))
+                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
                         {
                             throw new Exception($"Try Add FileReaderReceiveCache {id} Error");
                         }
@@ -182,7 +182,7 @@ namespace FISIMPL
                         CreateNewFileReader(fisVinnoImageData.Id);
                     if (!_fileReaderReceiveCache.ContainsKey(fisVinnoImageData.Id))
                     {
-                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentStack<byte[]>()))
+                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
                         {
                             throw new Exception($"Try Add FileReaderReceiveCache {id} Error");
                         }
@@ -229,7 +229,7 @@ namespace FISIMPL
                         CreateNewFileReader(fisVinnoCameraExtendedData.Id);
                     if (!_fileReaderReceiveCache.ContainsKey(fisVinnoCameraExtendedData.Id))
                     {
-                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentStack<byte[]>()))
+                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
                         {
                             throw new Exception($"Try Add FileReaderReceiveCache {id} Error");
                         }
@@ -273,7 +273,7 @@ namespace FISIMPL
                         CreateNewFileReader(fisVinnoCameraExtendedData.Id);
                     if (!_fileReaderReceiveCache.ContainsKey(fisVinnoCameraExtendedData.Id))
                     {
-                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentStack<byte[]>()))
+                        if (!_fileReaderReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
                         {
                             throw new Exception($"Try Add FileReaderReceiveCache {id} Error");
                         }
@@ -303,7 +303,7 @@ namespace FISIMPL
                     return false;
                 }
                 int waitCount = 0;
-                while (!_fileReaderReceiveCache[fisVinnoImageDataId].TryPop(out extendedDataBytes) && waitCount < 100)//最长等待1s
+                while (!_fileReaderReceiveCache[fisVinnoImageDataId].TryDequeue(out extendedDataBytes) && waitCount < 100)//最长等待1s
                 {
                     Thread.Sleep(10);
                     waitCount++;
@@ -446,7 +446,7 @@ namespace FISIMPL
                     return -1;
                 }
                 int waitCount = 0;
-                while (!_fileReaderReceiveCache[id].TryPop(out imageBytes) && waitCount < 50)//最长等待500ms
+                while (!_fileReaderReceiveCache[id].TryDequeue(out imageBytes) && waitCount < 50)//最长等待500ms
                 {
                     Thread.Sleep(10);
                     waitCount++;
@@ -508,7 +508,7 @@ namespace FISIMPL
                     return -1;
                 }
                 int waitCount = 0;
-                while (!_fileReaderReceiveCache[id].TryPop(out imageBytes) && waitCount < 50)//最长等待500ms
+                while (!_fileReaderReceiveCache[id].TryDequeue(out imageBytes) && waitCount < 50)//最长等待500ms
                 {
                     Thread.Sleep(10);
                     waitCount++;
@@ -835,7 +835,7 @@ namespace FISIMPL
                     Logger.WriteLineError($"OnDataReceived FileReaderReceiveCache Doesn't contain Id:{id},");
                     return;
                 }
-                _fileReaderReceiveCache[id].Push(e);
+                _fileReaderReceiveCache[id].Enqueue(e);
             }
             catch (Exception ex)
             {

@@ -183,7 +183,7 @@ namespace FISIMPL
                     }
                     else
                     {
-                        var errorFileNames = string.Join(",", logList.Select(x => x.DeviceLogTime.ToString("yyyyMMddHHmmss") + ".log"));
+                        var errorFileNames = string.Join(",", logList.Select(x => x.DeviceLogTime.ToLocalTime().ToString("yyyyMMddHHmmss") + ".log"));
 
                         Logger.WriteLineError("Upload Logs Failed:" + errorFileNames);
                         return false;
