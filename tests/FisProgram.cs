@@ -29,7 +29,9 @@ namespace FIS.Tests
                 RedirectStandardOutput = true
             });
             _client.UseEngine(new JsonRpcHttpClientEngine("http://127.0.0.1:8090/"));
-            for (var i = 0; i < 100 && !Answers(); i++)
+
+            // A connection that arrives while HttpListener.Start runs can make it throw, so no call goes out before FIS logs that it listens.
+            for (var i = 0; i < 100 && !Listens(); i++)
             {
                 Thread.Sleep(100);
             }
@@ -59,6 +61,18 @@ namespace FIS.Tests
             try
             {
                 return Post("IConnectionService", "GetCurrentFISPackageVersion").TryGetProperty("result", out _);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        private bool Listens()
+        {
+            try
+            {
+                return ReadLog().Contains("Notification Sender Initialize");
             }
             catch (Exception)
             {
