@@ -479,9 +479,9 @@ namespace FISIMPL
                     }
                 }
             }
-            catch (Exception OnStatusChangedError)
+            catch (Exception ex)
             {
-                Logger.WriteLineError($"Connection Service OnStatusChanged Error:{OnStatusChangedError}");
+                Logger.WriteLineError($"Connection Service OnStatusChanged Error:{ex}");
             }
         }
 
