@@ -34,7 +34,7 @@ namespace FISIMPL
         {
             try
             {
-                var languageResource = DeserializeTranslateResource(resource);
+                var languageResource = SerializeTranslateResource(resource);
 
                 TranslateHelper.AddLanguageResource(languageKey, languageResource);
             }
@@ -44,7 +44,7 @@ namespace FISIMPL
             }
         }
 
-        private string DeserializeTranslateResource(Dictionary<string, string> resource)
+        private string SerializeTranslateResource(Dictionary<string, string> resource)
         {
             StringBuilder result = new StringBuilder();
             result.AppendLine("[");
