@@ -70,8 +70,7 @@ namespace FISIMPL
         {
             try
             {
-                var result = TranslateHelper.Translate(key);
-                return result;
+                return TranslateHelper.Translate(key);
             }
             catch (Exception exc)
             {
