@@ -218,9 +218,7 @@ namespace FISIMPL
                     return null;
                 }
 
-                var uniqueCode = _teaching.GetUniqueCode();
-
-                return uniqueCode;
+                return _teaching.GetUniqueCode();
             }
             catch (Exception exc)
             {
