@@ -55,22 +55,22 @@ namespace FISIMPL
         {
             try
             {
-                var teachingEventArgs = (FISStudentAccountState)e;
+                var accountState = (FISStudentAccountState)e;
 
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
-                    Logger.WriteLineDebug($"TeachingService OnCaptureDataChanged. FISStudentAccountState: {teachingEventArgs}");
+                    Logger.WriteLineDebug($"TeachingService OnCaptureDataChanged. FISStudentAccountState: {accountState}");
 
                     var args = new FISNotificationArgs()
                     {
-                        Params = teachingEventArgs,
+                        Params = accountState,
                         NotificationType = FISNotificationType.NOTIFY_TEST_TEACHING_Student_Account_StateChanged
                     };
                     NotificationSender.SendNotification(args);
                 }
                 else
                 {
-                    StudentAccountStateChanged?.Invoke(this, teachingEventArgs);
+                    StudentAccountStateChanged?.Invoke(this, accountState);
                 }
             }
             catch (Exception exc)
@@ -90,22 +90,22 @@ namespace FISIMPL
                     Id = e.CaptureData.Id,
                 };
 
-                var remedicalChangedEventArgs = new FISVidDataChangedEventArgs(e.ChangeType, vidData);
+                var captureDataChangedEventArgs = new FISVidDataChangedEventArgs(e.ChangeType, vidData);
 
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
-                    Logger.WriteLineDebug($"TeachingService OnCaptureDataChanged. FISVidDataChangedEventArgs: {remedicalChangedEventArgs}");
+                    Logger.WriteLineDebug($"TeachingService OnCaptureDataChanged. FISVidDataChangedEventArgs: {captureDataChangedEventArgs}");
 
                     var args = new FISNotificationArgs()
                     {
-                        Params = remedicalChangedEventArgs,
+                        Params = captureDataChangedEventArgs,
                         NotificationType = FISNotificationType.NOTIFY_TEST_Teaching_Capture_Data_Changed
                     };
                     NotificationSender.SendNotification(args);
                 }
                 else
                 {
-                    CaptureDataChanged?.Invoke(this, remedicalChangedEventArgs);
+                    CaptureDataChanged?.Invoke(this, captureDataChangedEventArgs);
                 }
 
             }
@@ -189,11 +189,11 @@ namespace FISIMPL
                     return;
                 }
 
-                var existedScanDataList = _teaching.GetCaptureDatas();
+                var existedCaptureDataList = _teaching.GetCaptureDatas();
 
                 foreach (var captureDataFilePath in captureDataFilePathList)
                 {
-                    var captureData = existedScanDataList.FirstOrDefault(x => string.Compare(x.VidFilePath, captureDataFilePath, StringComparison.OrdinalIgnoreCase) == 0);
+                    var captureData = existedCaptureDataList.FirstOrDefault(x => string.Compare(x.VidFilePath, captureDataFilePath, StringComparison.OrdinalIgnoreCase) == 0);
 
                     if (captureData != null)
                     {
