@@ -46,8 +46,7 @@ namespace FISIMPL
                 bool secured = false;
                 bool usePort80 = true;
                 ServerTestResult checkResult;
-                var serverSelector = new vCloudServerSelector(vCloudServer, vCloudPort);
-                using (serverSelector)
+                using (var serverSelector = new vCloudServerSelector(vCloudServer, vCloudPort))
                 {
                     checkResult = serverSelector.Select();
                 }
