@@ -181,7 +181,7 @@ namespace FISIMPL
                 }
                 else
                 {
-                    MasterChanged?.Invoke((object)this, fisMasterInfo);
+                    MasterChanged?.Invoke(this, fisMasterInfo);
                 }
             }
             catch (Exception ex)
@@ -201,7 +201,7 @@ namespace FISIMPL
                 }
                 else
                 {
-                    ProcessChanged?.Invoke((object)this, fisProcessInfo);
+                    ProcessChanged?.Invoke(this, fisProcessInfo);
                 }
             }
             catch (Exception ex)
@@ -257,7 +257,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -281,7 +281,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -292,7 +292,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -307,7 +307,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -320,7 +320,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -337,7 +337,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -361,7 +361,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -372,7 +372,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -387,7 +387,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -400,7 +400,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -428,7 +428,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -452,7 +452,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -463,7 +463,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -478,7 +478,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -491,7 +491,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -508,7 +508,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -532,7 +532,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -543,7 +543,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -558,7 +558,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -571,7 +571,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -637,7 +637,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            UploadResultRaised?.Invoke((object)this, "2");
+                            UploadResultRaised?.Invoke(this, "2");
                         }
 
                         return;
@@ -658,7 +658,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    UploadResultRaised?.Invoke((object)this, "3");
+                                    UploadResultRaised?.Invoke(this, "3");
                                 }
                             }
                             else
@@ -671,7 +671,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, "2");
+                                        UploadResultRaised?.Invoke(this, "2");
                                     }
                                 }
                                 else
@@ -682,7 +682,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, fileToken);
+                                        UploadResultRaised?.Invoke(this, fileToken);
                                     }
                                 }
                             }
@@ -696,7 +696,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                UploadResultRaised?.Invoke((object)this, "2");
+                                UploadResultRaised?.Invoke(this, "2");
                             }
                         }
                     });
@@ -713,7 +713,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            UploadResultRaised?.Invoke((object)this, "2");
+                            UploadResultRaised?.Invoke(this, "2");
                         }
 
                         return;
@@ -734,7 +734,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    UploadResultRaised?.Invoke((object)this, "3");
+                                    UploadResultRaised?.Invoke(this, "3");
                                 }
                             }
                             else
@@ -747,7 +747,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, "2");
+                                        UploadResultRaised?.Invoke(this, "2");
                                     }
                                 }
                                 else
@@ -758,7 +758,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, fileToken);
+                                        UploadResultRaised?.Invoke(this, fileToken);
                                     }
                                 }
                             }
@@ -772,7 +772,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                UploadResultRaised?.Invoke((object)this, "2");
+                                UploadResultRaised?.Invoke(this, "2");
                             }
                         }
                     });
