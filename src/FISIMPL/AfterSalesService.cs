@@ -150,9 +150,7 @@ namespace FISIMPL
                     fisParameters.Add(fisParameter);
                 }
 
-                string senderId = remoteMaintenanceInfo.SenderId;
-
-                FISRemoteMaintenanceInfo fisRemoteMaintenanceInfo = new(remoteMaintenanceInfo.RemoteMaintenanceType, senderId, fisParameters);
+                FISRemoteMaintenanceInfo fisRemoteMaintenanceInfo = new(remoteMaintenanceInfo.RemoteMaintenanceType, remoteMaintenanceInfo.SenderId, fisParameters);
 
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
