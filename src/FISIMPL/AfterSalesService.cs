@@ -150,9 +150,7 @@ namespace FISIMPL
                     fisParameters.Add(fisParameter);
                 }
 
-                string senderId = remoteMaintenanceInfo.SenderId;
-
-                FISRemoteMaintenanceInfo fisRemoteMaintenanceInfo = new(remoteMaintenanceInfo.RemoteMaintenanceType, senderId, fisParameters);
+                FISRemoteMaintenanceInfo fisRemoteMaintenanceInfo = new(remoteMaintenanceInfo.RemoteMaintenanceType, remoteMaintenanceInfo.SenderId, fisParameters);
 
                 if (FISIMPL.IsRunningJsonRpcMode)
                 {
@@ -181,7 +179,7 @@ namespace FISIMPL
                 }
                 else
                 {
-                    MasterChanged?.Invoke((object)this, fisMasterInfo);
+                    MasterChanged?.Invoke(this, fisMasterInfo);
                 }
             }
             catch (Exception ex)
@@ -201,7 +199,7 @@ namespace FISIMPL
                 }
                 else
                 {
-                    ProcessChanged?.Invoke((object)this, fisProcessInfo);
+                    ProcessChanged?.Invoke(this, fisProcessInfo);
                 }
             }
             catch (Exception ex)
@@ -257,7 +255,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -281,7 +279,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -292,7 +290,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -307,7 +305,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -320,7 +318,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -337,7 +335,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -361,7 +359,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -372,7 +370,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -387,7 +385,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -400,7 +398,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -428,7 +426,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -452,7 +450,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -463,7 +461,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -478,7 +476,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -491,7 +489,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -508,7 +506,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            DownloadResultRaised?.Invoke((object)this, 2);
+                            DownloadResultRaised?.Invoke(this, 2);
                         }
 
                         return;
@@ -532,7 +530,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 1);
+                                        DownloadResultRaised?.Invoke(this, 1);
                                     }
                                 }
                                 else
@@ -543,7 +541,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        DownloadResultRaised?.Invoke((object)this, 2);
+                                        DownloadResultRaised?.Invoke(this, 2);
                                     }
                                 }
                             }
@@ -558,7 +556,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    DownloadResultRaised?.Invoke((object)this, 3);
+                                    DownloadResultRaised?.Invoke(this, 3);
                                 }
                             }
                         }
@@ -571,7 +569,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                DownloadResultRaised?.Invoke((object)this, 2);
+                                DownloadResultRaised?.Invoke(this, 2);
                             }
                         }
                     });
@@ -637,7 +635,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            UploadResultRaised?.Invoke((object)this, "2");
+                            UploadResultRaised?.Invoke(this, "2");
                         }
 
                         return;
@@ -658,7 +656,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    UploadResultRaised?.Invoke((object)this, "3");
+                                    UploadResultRaised?.Invoke(this, "3");
                                 }
                             }
                             else
@@ -671,7 +669,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, "2");
+                                        UploadResultRaised?.Invoke(this, "2");
                                     }
                                 }
                                 else
@@ -682,7 +680,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, fileToken);
+                                        UploadResultRaised?.Invoke(this, fileToken);
                                     }
                                 }
                             }
@@ -696,7 +694,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                UploadResultRaised?.Invoke((object)this, "2");
+                                UploadResultRaised?.Invoke(this, "2");
                             }
                         }
                     });
@@ -713,7 +711,7 @@ namespace FISIMPL
                         }
                         else
                         {
-                            UploadResultRaised?.Invoke((object)this, "2");
+                            UploadResultRaised?.Invoke(this, "2");
                         }
 
                         return;
@@ -734,7 +732,7 @@ namespace FISIMPL
                                 }
                                 else
                                 {
-                                    UploadResultRaised?.Invoke((object)this, "3");
+                                    UploadResultRaised?.Invoke(this, "3");
                                 }
                             }
                             else
@@ -747,7 +745,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, "2");
+                                        UploadResultRaised?.Invoke(this, "2");
                                     }
                                 }
                                 else
@@ -758,7 +756,7 @@ namespace FISIMPL
                                     }
                                     else
                                     {
-                                        UploadResultRaised?.Invoke((object)this, fileToken);
+                                        UploadResultRaised?.Invoke(this, fileToken);
                                     }
                                 }
                             }
@@ -772,7 +770,7 @@ namespace FISIMPL
                             }
                             else
                             {
-                                UploadResultRaised?.Invoke((object)this, "2");
+                                UploadResultRaised?.Invoke(this, "2");
                             }
                         }
                     });
