@@ -66,12 +66,12 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Image Data Failed.");
 					return null;
 				}
-				string text = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
-				while (this._alsarenImageDataList.ContainsKey(text))
+				string id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+				while (this._alsarenImageDataList.ContainsKey(id))
 				{
-					text = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
-				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Write, text, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenImageDataList.TryAdd(fisvinnoImageData.Id, alsarenImageData))
 				{
 					Logger.WriteLineError("Add Alsaren Image Data To List Failed.");
@@ -87,9 +87,9 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoImageData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
 					{
-						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
+						throw new Exception("Try Add PipeServerReceiveCache " + id + " Error");
 					}
 				}
 				return fisvinnoImageData;
@@ -116,12 +116,12 @@ namespace FISIMPL
 					Logger.WriteLineError("Open Alsaren Image Data Failed.");
 					return null;
 				}
-				string text = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
-				while (this._alsarenImageDataList.ContainsKey(text))
+				string id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+				while (this._alsarenImageDataList.ContainsKey(id))
 				{
-					text = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
-				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Read, text, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenImageDataList.TryAdd(fisvinnoImageData.Id, alsarenImageData))
 				{
 					Logger.WriteLineError("Add Alsaren Image Data To List Failed.");
@@ -137,9 +137,9 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoImageData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoImageData.Id) && !this._pipeServerReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
 					{
-						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
+						throw new Exception("Try Add PipeServerReceiveCache " + id + " Error");
 					}
 				}
 				return fisvinnoImageData;
@@ -161,12 +161,12 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Camera Extended Data Failed.");
 					return null;
 				}
-				string text = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
-				while (this._alsarenCameraExtendedDataList.ContainsKey(text))
+				string id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+				while (this._alsarenCameraExtendedDataList.ContainsKey(id))
 				{
-					text = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
-				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Write, text, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenCameraExtendedDataList.TryAdd(fisvinnoCameraExtendedData.Id, alsarenCameraExtendedData))
 				{
 					Logger.WriteLineError("Add Alsaren Camera Extended Data To List Failed.");
@@ -182,9 +182,9 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoCameraExtendedData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
 					{
-						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
+						throw new Exception("Try Add PipeServerReceiveCache " + id + " Error");
 					}
 				}
 				return fisvinnoCameraExtendedData;
@@ -206,12 +206,12 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Camera Extended Data Failed.");
 					return null;
 				}
-				string text = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
-				while (this._alsarenCameraExtendedDataList.ContainsKey(text))
+				string id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+				while (this._alsarenCameraExtendedDataList.ContainsKey(id))
 				{
-					text = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
-				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Read, text, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
+				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenCameraExtendedDataList.TryAdd(fisvinnoCameraExtendedData.Id, alsarenCameraExtendedData))
 				{
 					Logger.WriteLineError("Add Alsaren Camera Extended Data To List Failed.");
@@ -227,9 +227,9 @@ namespace FISIMPL
 					{
 						this.CreateNewPipeServer(fisvinnoCameraExtendedData.Id);
 					}
-					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(text, new ConcurrentQueue<byte[]>()))
+					if (!this._pipeServerReceiveCache.ContainsKey(fisvinnoCameraExtendedData.Id) && !this._pipeServerReceiveCache.TryAdd(id, new ConcurrentQueue<byte[]>()))
 					{
-						throw new Exception("Try Add PipeServerReceiveCache " + text + " Error");
+						throw new Exception("Try Add PipeServerReceiveCache " + id + " Error");
 					}
 				}
 				return fisvinnoCameraExtendedData;
@@ -243,21 +243,21 @@ namespace FISIMPL
 
 		public bool SetExtendedData(string fisAlsarenImageDataId, int extendedDataLength)
 		{
-			byte[] array = null;
+			byte[] extendedDataBytes = null;
 			try
 			{
-				int num = 0;
+				int waitCount = 0;
 				if (!this._pipeServerReceiveCache.ContainsKey(fisAlsarenImageDataId))
 				{
 					Logger.WriteLineError("SetExtendedData PipeServerReceiveCache Doesn't contain Id:" + fisAlsarenImageDataId + ",");
 					return false;
 				}
-				while (!this._pipeServerReceiveCache[fisAlsarenImageDataId].TryDequeue(out array) && num < 100)
+				while (!this._pipeServerReceiveCache[fisAlsarenImageDataId].TryDequeue(out extendedDataBytes) && waitCount < 100)
 				{
 					Thread.Sleep(10);
-					num++;
+					waitCount++;
 				}
-				if (array == null)
+				if (extendedDataBytes == null)
 				{
 					Logger.WriteLineError("PipeServerReceiveCache SetExtendedData Failed,Id:" + fisAlsarenImageDataId + ",");
 					return false;
@@ -268,7 +268,7 @@ namespace FISIMPL
 					Logger.WriteLineError("The Vid File isn't open.");
 					return false;
 				}
-				alsarenImageData.AddExtendedData(array);
+				alsarenImageData.AddExtendedData(extendedDataBytes);
 				this._alsarenImageDataList[fisAlsarenImageDataId] = alsarenImageData;
 				return true;
 			}
@@ -381,19 +381,19 @@ namespace FISIMPL
 		{
 			try
 			{
-				byte[] array = null;
-				int num = 0;
+				byte[] imageBytes = null;
+				int waitCount = 0;
 				if (!this._pipeServerReceiveCache.ContainsKey(id))
 				{
 					Logger.WriteLineError("AddImageToVID PipeServerReceiveCache Doesn't contain Id:" + id + ",");
 					return -1;
 				}
-				while (!this._pipeServerReceiveCache[id].TryDequeue(out array) && num < 50)
+				while (!this._pipeServerReceiveCache[id].TryDequeue(out imageBytes) && waitCount < 50)
 				{
 					Thread.Sleep(10);
-					num++;
+					waitCount++;
 				}
-				if (array == null)
+				if (imageBytes == null)
 				{
 					Logger.WriteLineError(string.Format("AddImageToVID PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", new object[]
 					{
@@ -403,7 +403,7 @@ namespace FISIMPL
 					}));
 					return -1;
 				}
-				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, array);
+				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, imageBytes);
 				AlsarenImageData alsarenImageData;
 				if (!this._alsarenImageDataList.TryGetValue(id, out alsarenImageData))
 				{
@@ -459,17 +459,17 @@ namespace FISIMPL
 		{
 			try
 			{
-				string text = ((PipeServer)sender).PipeName.Split(new char[]
+				string id = ((PipeServer)sender).PipeName.Split(new char[]
 				{
 					'_'
 				})[1];
-				if (!this._pipeServerReceiveCache.ContainsKey(text))
+				if (!this._pipeServerReceiveCache.ContainsKey(id))
 				{
-					Logger.WriteLineError("OnDataReceived PipeServerReceiveCache Doesn't contain Id:" + text + ",");
+					Logger.WriteLineError("OnDataReceived PipeServerReceiveCache Doesn't contain Id:" + id + ",");
 				}
 				else
 				{
-					this._pipeServerReceiveCache[text].Enqueue(e);
+					this._pipeServerReceiveCache[id].Enqueue(e);
 				}
 			}
 			catch (Exception ex)
@@ -482,19 +482,19 @@ namespace FISIMPL
 		{
 			try
 			{
-				byte[] array = null;
-				int num = 0;
+				byte[] imageBytes = null;
+				int waitCount = 0;
 				if (!this._pipeServerReceiveCache.ContainsKey(id))
 				{
 					Logger.WriteLineError("AddImageToVCE PipeServerReceiveCache Doesn't contain Id:" + id + ",");
 					return -1;
 				}
-				while (!this._pipeServerReceiveCache[id].TryDequeue(out array) && num < 50)
+				while (!this._pipeServerReceiveCache[id].TryDequeue(out imageBytes) && waitCount < 50)
 				{
 					Thread.Sleep(10);
-					num++;
+					waitCount++;
 				}
-				if (array == null)
+				if (imageBytes == null)
 				{
 					Logger.WriteLineError(string.Format("AddImageToVCE PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", new object[]
 					{
@@ -504,7 +504,7 @@ namespace FISIMPL
 					}));
 					return -1;
 				}
-				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, array);
+				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, imageBytes);
 				AlsarenCameraExtendedData alsarenCameraExtendedData;
 				if (!this._alsarenCameraExtendedDataList.TryGetValue(id, out alsarenCameraExtendedData))
 				{
@@ -768,20 +768,20 @@ namespace FISIMPL
 			{
 				if (FISIMPL.IsRunningJsonRpcMode)
 				{
-					foreach (string text in this._pipeClientList.Keys.ToArray<string>())
+					foreach (string key in this._pipeClientList.Keys.ToArray<string>())
 					{
 						PipeClient pipeClient;
-						if (this._pipeClientList.TryRemove(text, out pipeClient))
+						if (this._pipeClientList.TryRemove(key, out pipeClient))
 						{
 							pipeClient.Dispose();
 							pipeClient.LogMsgThrow -= this.OnLogMsgThrow;
 						}
 					}
 					this._pipeClientList.Clear();
-					foreach (string text2 in this._pipeServerList.Keys.ToArray<string>())
+					foreach (string key in this._pipeServerList.Keys.ToArray<string>())
 					{
 						PipeServer pipeServer;
-						if (this._pipeServerList.TryRemove(text2, out pipeServer))
+						if (this._pipeServerList.TryRemove(key, out pipeServer))
 						{
 							pipeServer.DataReceived -= this.OnDataReceived;
 							pipeServer.Dispose();
@@ -789,10 +789,10 @@ namespace FISIMPL
 						}
 					}
 					this._pipeServerList.Clear();
-					foreach (string text3 in this._pipeServerReceiveCache.Keys.ToArray<string>())
+					foreach (string key in this._pipeServerReceiveCache.Keys.ToArray<string>())
 					{
 						ConcurrentQueue<byte[]> concurrentQueue;
-						this._pipeServerReceiveCache.TryRemove(text3, out concurrentQueue);
+						this._pipeServerReceiveCache.TryRemove(key, out concurrentQueue);
 					}
 					this._pipeServerReceiveCache.Clear();
 				}
@@ -804,10 +804,10 @@ namespace FISIMPL
 						alsarenImageData.Dispose();
 					}
 				}
-				foreach (string key2 in this._alsarenCameraExtendedDataList.Keys.ToArray<string>())
+				foreach (string key in this._alsarenCameraExtendedDataList.Keys.ToArray<string>())
 				{
 					AlsarenCameraExtendedData alsarenCameraExtendedData;
-					if (this._alsarenCameraExtendedDataList.TryRemove(key2, out alsarenCameraExtendedData))
+					if (this._alsarenCameraExtendedDataList.TryRemove(key, out alsarenCameraExtendedData))
 					{
 						alsarenCameraExtendedData.Dispose();
 					}
