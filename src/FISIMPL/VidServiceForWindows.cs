@@ -66,10 +66,10 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Image Data Failed.");
 					return null;
 				}
-				string id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+				string id = _stringAlsarenImageData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				while (this._alsarenImageDataList.ContainsKey(id))
 				{
-					id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = _stringAlsarenImageData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
 				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenImageDataList.TryAdd(fisvinnoImageData.Id, alsarenImageData))
@@ -116,10 +116,10 @@ namespace FISIMPL
 					Logger.WriteLineError("Open Alsaren Image Data Failed.");
 					return null;
 				}
-				string id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+				string id = _stringAlsarenImageData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				while (this._alsarenImageDataList.ContainsKey(id))
 				{
-					id = "AlsarenImageData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = _stringAlsarenImageData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
 				FISAlsarenImageData fisvinnoImageData = FISConverter.ConvertAlsarenImageDataToFISAlsarenImageData(alsarenImageData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenImageDataList.TryAdd(fisvinnoImageData.Id, alsarenImageData))
@@ -161,10 +161,10 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Camera Extended Data Failed.");
 					return null;
 				}
-				string id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+				string id = _stringAlsarenCameraExtendedData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				while (this._alsarenCameraExtendedDataList.ContainsKey(id))
 				{
-					id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = _stringAlsarenCameraExtendedData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
 				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Write, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenCameraExtendedDataList.TryAdd(fisvinnoCameraExtendedData.Id, alsarenCameraExtendedData))
@@ -206,10 +206,10 @@ namespace FISIMPL
 					Logger.WriteLineError("Create Alsaren Camera Extended Data Failed.");
 					return null;
 				}
-				string id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+				string id = _stringAlsarenCameraExtendedData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				while (this._alsarenCameraExtendedDataList.ContainsKey(id))
 				{
-					id = "AlsarenCameraExtendedData-" + Guid.NewGuid().ToString("N").ToUpper();
+					id = _stringAlsarenCameraExtendedData + "-" + Guid.NewGuid().ToString("N").ToUpper();
 				}
 				FISAlsarenCameraExtendedData fisvinnoCameraExtendedData = FISConverter.ConvertAlsarenCameraExtendedDataToFISAlsarenCameraExtendedData(alsarenCameraExtendedData, FISOperationMode.Read, id, FISIMPL.IsRunningJsonRpcMode ? null : FISIMPL.GetService<IVidService>());
 				if (!this._alsarenCameraExtendedDataList.TryAdd(fisvinnoCameraExtendedData.Id, alsarenCameraExtendedData))
