@@ -710,7 +710,7 @@ namespace FISIMPL
 		{
 			try
 			{
-				if (bytes == null || !bytes.Any<byte>())
+				if (bytes == null || !bytes.Any())
 				{
 					return null;
 				}
@@ -768,7 +768,7 @@ namespace FISIMPL
 			{
 				if (FISIMPL.IsRunningJsonRpcMode)
 				{
-					foreach (string key in this._pipeClientList.Keys.ToArray<string>())
+					foreach (string key in this._pipeClientList.Keys.ToArray())
 					{
 						PipeClient pipeClient;
 						if (this._pipeClientList.TryRemove(key, out pipeClient))
@@ -778,7 +778,7 @@ namespace FISIMPL
 						}
 					}
 					this._pipeClientList.Clear();
-					foreach (string key in this._pipeServerList.Keys.ToArray<string>())
+					foreach (string key in this._pipeServerList.Keys.ToArray())
 					{
 						PipeServer pipeServer;
 						if (this._pipeServerList.TryRemove(key, out pipeServer))
@@ -789,14 +789,14 @@ namespace FISIMPL
 						}
 					}
 					this._pipeServerList.Clear();
-					foreach (string key in this._pipeServerReceiveCache.Keys.ToArray<string>())
+					foreach (string key in this._pipeServerReceiveCache.Keys.ToArray())
 					{
 						ConcurrentQueue<byte[]> concurrentQueue;
 						this._pipeServerReceiveCache.TryRemove(key, out concurrentQueue);
 					}
 					this._pipeServerReceiveCache.Clear();
 				}
-				foreach (string key in this._alsarenImageDataList.Keys.ToArray<string>())
+				foreach (string key in this._alsarenImageDataList.Keys.ToArray())
 				{
 					AlsarenImageData alsarenImageData;
 					if (this._alsarenImageDataList.TryRemove(key, out alsarenImageData))
@@ -804,7 +804,7 @@ namespace FISIMPL
 						alsarenImageData.Dispose();
 					}
 				}
-				foreach (string key in this._alsarenCameraExtendedDataList.Keys.ToArray<string>())
+				foreach (string key in this._alsarenCameraExtendedDataList.Keys.ToArray())
 				{
 					AlsarenCameraExtendedData alsarenCameraExtendedData;
 					if (this._alsarenCameraExtendedDataList.TryRemove(key, out alsarenCameraExtendedData))
