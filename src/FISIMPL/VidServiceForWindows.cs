@@ -399,7 +399,7 @@ namespace FISIMPL
 					{
 						id,
 						transAlsarenImage.Index,
-						(transAlsarenImage != null) ? new int?(transAlsarenImage.Length) : null
+						transAlsarenImage?.Length
 					}));
 					return -1;
 				}
@@ -500,7 +500,7 @@ namespace FISIMPL
 					{
 						id,
 						transAlsarenImage.Index,
-						(transAlsarenImage != null) ? new int?(transAlsarenImage.Length) : null
+						transAlsarenImage?.Length
 					}));
 					return -1;
 				}
