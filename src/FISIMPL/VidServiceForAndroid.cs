@@ -124,24 +124,24 @@ namespace FISIMPL
 
         private void CreateNewFileWriter(string id)
         {
-            var newFolder = new FileTransferWriter($"{nameof(VidFromServiceToUltraImageTrannsferFolder)}_{id}", nameof(VidDataTransferFolder), FISIMPL.UltrasoundMachineInfo?.FISFolder);
-            if (!_fileWriterList.TryAdd(id, newFolder))
+            var writer = new FileTransferWriter($"{nameof(VidFromServiceToUltraImageTrannsferFolder)}_{id}", nameof(VidDataTransferFolder), FISIMPL.UltrasoundMachineInfo?.FISFolder);
+            if (!_fileWriterList.TryAdd(id, writer))
             {
-                throw new Exception($"Try Add File Writer {newFolder.Name} Error");
+                throw new Exception($"Try Add File Writer {writer.Name} Error");
             }
-            newFolder.LogMsgThrow += OnLogMsgThrow;
+            writer.LogMsgThrow += OnLogMsgThrow;
         }
 
         private void CreateNewFileReader(string id)
         {
-            var newFolder = new FileTransferReader($"{nameof(VidFromUltraToServiceImageTrannsferFolder)}_{id}", nameof(VidDataTransferFolder), FISIMPL.UltrasoundMachineInfo?.FISFolder);
-            if (!_fileReaderList.TryAdd(id, newFolder))
+            var reader = new FileTransferReader($"{nameof(VidFromUltraToServiceImageTrannsferFolder)}_{id}", nameof(VidDataTransferFolder), FISIMPL.UltrasoundMachineInfo?.FISFolder);
+            if (!_fileReaderList.TryAdd(id, reader))
             {
-                throw new Exception($"Try Add File Reader {newFolder.Name} Error");
+                throw new Exception($"Try Add File Reader {reader.Name} Error");
             }
-            newFolder.LogMsgThrow += OnLogMsgThrow;
-            newFolder.DataReceived += OnDataReceived;
-            newFolder.StartContinuousRead();
+            reader.LogMsgThrow += OnLogMsgThrow;
+            reader.DataReceived += OnDataReceived;
+            reader.StartContinuousRead();
         }
 
         /// <summary>
