@@ -61,16 +61,16 @@ namespace FISIMPL
             try
             {
                 IEnumerable<HardwareInfo> hardwareData = _hardwareDetector.GetHardwareList(EnumHardwareType.Camera);
-                List<FISCameraInfo> FISHardwareInfo = new List<FISCameraInfo>();
+                List<FISCameraInfo> result = new List<FISCameraInfo>();
                 if (hardwareData != null)
                 {
                     foreach (HardwareInfo data in hardwareData)
                     {
-                        FISHardwareInfo.Add(FISConverter.ConvertHardwareInfoToFISCameraInfo(data));
+                        result.Add(FISConverter.ConvertHardwareInfoToFISCameraInfo(data));
                     }
                 }
 
-                return FISHardwareInfo;
+                return result;
             }
             catch (Exception ex)
             {
@@ -84,7 +84,7 @@ namespace FISIMPL
             try
             {
                 IEnumerable<HardwareInfo> hardwareData = _hardwareDetector.GetHardwareList(EnumHardwareType.Mic);
-                List<FISMicInfo> FISHardwareInfo = new List<FISMicInfo>();
+                List<FISMicInfo> result = new List<FISMicInfo>();
                 if (hardwareData != null)
                 {
                     var currentDevice = _hardwareDetector.GetCurrentMicDevice();
@@ -97,11 +97,11 @@ namespace FISIMPL
                             _hardwareDetector.SetCurrenMicDevice(currentDevice);
                         }
 
-                        FISHardwareInfo.Add(FISConverter.ConvertHardwareInfoToFISMicInfo(data));
+                        result.Add(FISConverter.ConvertHardwareInfoToFISMicInfo(data));
                     }
                 }
 
-                return FISHardwareInfo;
+                return result;
             }
             catch (Exception ex)
             {
@@ -115,7 +115,7 @@ namespace FISIMPL
             try
             {
                 IEnumerable<HardwareInfo> hardwareData = _hardwareDetector.GetHardwareList(EnumHardwareType.Speaker);
-                List<FISSpeakerInfo> FISHardwareInfo = new List<FISSpeakerInfo>();
+                List<FISSpeakerInfo> result = new List<FISSpeakerInfo>();
                 if (hardwareData != null)
                 {
                     var currentDevice = _hardwareDetector.GetCurrentSpeakerDevice();
@@ -130,11 +130,11 @@ namespace FISIMPL
                         }
 
 
-                        FISHardwareInfo.Add(FISConverter.ConvertHardwareInfoToFISSpeakerInfo(data));
+                        result.Add(FISConverter.ConvertHardwareInfoToFISSpeakerInfo(data));
                     }
                 }
 
-                return FISHardwareInfo;
+                return result;
             }
             catch (Exception ex)
             {
