@@ -1513,8 +1513,8 @@ namespace FISIMPL
             {
                 if (FISIMPL.IsConnectWithOldServer)
                 {
-                    var fisConsultationRecord = new FISConsultationSubscriberInfo { Id = consultationSubscriberInfo.Id, RoomId = consultationSubscriberInfo.RoomId };
-                    NotificationSender.SendNotification(new FISNotificationArgs { Params = fisConsultationRecord, NotificationType = FISNotificationType.RejectConsultationNotifyArrived });
+                    var fisConsultationSubscriberInfo = new FISConsultationSubscriberInfo { Id = consultationSubscriberInfo.Id, RoomId = consultationSubscriberInfo.RoomId };
+                    NotificationSender.SendNotification(new FISNotificationArgs { Params = fisConsultationSubscriberInfo, NotificationType = FISNotificationType.RejectConsultationNotifyArrived });
                 }
                 else
                 {
