@@ -1522,8 +1522,8 @@ namespace FISIMPL
                     };
                     var cameraDevice = CrossPlatformHelper.Instance.HardwareDetector.GetCurrentCameraDevice();
                     var cameraId = cameraDevice?.Id;
-                    var fisResultInfoDTO = _consultationV2.StartLiveConsultationFromFlutter(liveConsultationRequestDTO, cameraId, "", "");
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.StartLiveConsultationFromFlutter(liveConsultationRequestDTO, cameraId, "", "");
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1571,8 +1571,8 @@ namespace FISIMPL
                             FailMessage = "Args is null"
                         };
                     }
-                    var fisResultInfoDTO = _consultationV2.HangupLiveConsultationFromFlutter(fisHangupLiveConsultationDTO.IsInitiativeExit);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.HangupLiveConsultationFromFlutter(fisHangupLiveConsultationDTO.IsInitiativeExit);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1625,8 +1625,8 @@ namespace FISIMPL
                         Token = fisSwitchToLocalPatientRequestDTO.Token,
                         ConsultationCode = fisSwitchToLocalPatientRequestDTO.ConsultationCode,
                     };
-                    var fisResultInfoDTO = _consultationV2.SwitchToLocalPatientFromFlutter(switchToLocalPatientRequestDTO);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.SwitchToLocalPatientFromFlutter(switchToLocalPatientRequestDTO);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1675,8 +1675,8 @@ namespace FISIMPL
                         };
                     }
                     var consultationMemberChangeDTO = FISConverter.ConvertFISConsultationMemberChangeDTOToConsultationMemberChangeDTO(fisConsultationMemberChangeDTO);
-                    var fisResultInfoDTO = _consultationV2.LiveConsultationMemberChangedFromFlutter(consultationMemberChangeDTO);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.LiveConsultationMemberChangedFromFlutter(consultationMemberChangeDTO);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1739,8 +1739,8 @@ namespace FISIMPL
                         Token = fisChangeLiveConsultationDTO.Token,
                         Members = members
                     };
-                    var fisResultInfoDTO = _consultationV2.ChangeLiveConsultationFromFlutter(changeLiveConsultationRequestDTO);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.ChangeLiveConsultationFromFlutter(changeLiveConsultationRequestDTO);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1789,8 +1789,8 @@ namespace FISIMPL
                         };
                     }
                     var whiteBoardData = JsonSerializer.Deserialize<vCloudConsultation.WhiteBoardDataDTO>(fisWhiteBoardDataDTO.WhiteBoardData);
-                    var fisResultInfoDTO = _consultationV2.ReceiveWhiteBoardDataFromFlutter(whiteBoardData);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.ReceiveWhiteBoardDataFromFlutter(whiteBoardData);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -1879,8 +1879,8 @@ namespace FISIMPL
                         };
                     }
                     var flutterLiveConsultationInfo = FISConverter.ConvertFISFlutterLiveConsultationInfoToFlutterLiveConsultationInfo(fisFlutterLiveConsultationInfo);
-                    var fisResultInfoDTO = _consultationV2.SendFlutterLiveConsultationInfo(flutterLiveConsultationInfo);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.SendFlutterLiveConsultationInfo(flutterLiveConsultationInfo);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
 
                 }
                 catch (Exception ex)
@@ -1929,8 +1929,8 @@ namespace FISIMPL
                             FailMessage = "Args is null"
                         };
                     }
-                    var fisResultInfoDTO = _consultationV2.SwitchVideoPlayFromFlutter(fisVideoPlayChangedDTO.UserId, fisVideoPlayChangedDTO.IsVideoOpen);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.SwitchVideoPlayFromFlutter(fisVideoPlayChangedDTO.UserId, fisVideoPlayChangedDTO.IsVideoOpen);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -2016,8 +2016,8 @@ namespace FISIMPL
                     var cameraId = cameraDevice?.Id;
                     var micDevice = CrossPlatformHelper.Instance.HardwareDetector.GetCurrentMicDevice();
                     var micId = micDevice?.Id;
-                    var fisResultInfoDTO = _consultationV2.StartLiveConsultationFromFlutter(startOnlyForRtmpPushingDTO, cameraId, micId);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.StartLiveConsultationFromFlutter(startOnlyForRtmpPushingDTO, cameraId, micId);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -2056,8 +2056,8 @@ namespace FISIMPL
                             FailMessage = "ConsultationV2 feature is null Because of offline"
                         };
                     }
-                    var fisResultInfoDTO = _consultationV2.HangupLiveConsultationFromFlutter(false);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.HangupLiveConsultationFromFlutter(false);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
@@ -2112,8 +2112,8 @@ namespace FISIMPL
                         Token = fisChangeLiveConsultationDTO.Token,
                         Members = members
                     };
-                    var fisResultInfoDTO = _consultationV2.ChangeLiveConsultationFromFlutter(changeLiveConsultationRequestDTO);
-                    return FISConverter.ConvertResultInfoToFISResultInfo(fisResultInfoDTO);
+                    var resultInfoDTO = _consultationV2.ChangeLiveConsultationFromFlutter(changeLiveConsultationRequestDTO);
+                    return FISConverter.ConvertResultInfoToFISResultInfo(resultInfoDTO);
                 }
                 catch (Exception ex)
                 {
