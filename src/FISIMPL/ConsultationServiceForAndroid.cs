@@ -458,18 +458,18 @@ namespace FISIMPL
                         Logger.WriteLineError("Consultation start a Consultation request error: Consultation feature is null");
                         return FISLiveStates.LiveAccountIdNull;
                     }
-                    var recipientIds = new List<Alsaren.vCloud.Protocol.Messages.Live.RecipientInfo>();
+                    var recipientInfos = new List<Alsaren.vCloud.Protocol.Messages.Live.RecipientInfo>();
                     if (fisRecipientIds == null)
                     {
                         Logger.WriteLineError("Consultation start a Consultation request error: recipient Ids is null");
                         return FISLiveStates.ExistsMessageBlock;
                     }
-                    foreach (var recipientInfo in fisRecipientIds)
+                    foreach (var fisRecipientInfo in fisRecipientIds)
                     {
-                        var reicpientId = FISConverter.ConvertFISRecipientInfoToRecipientInfo(recipientInfo);
-                        recipientIds.Add(reicpientId);
+                        var recipientInfo = FISConverter.ConvertFISRecipientInfoToRecipientInfo(fisRecipientInfo);
+                        recipientInfos.Add(recipientInfo);
                     }
-                    return _consultation.RequestConsultation(recipientIds, cameraHardwareId, micHardwareId, speakerHardwareId);
+                    return _consultation.RequestConsultation(recipientInfos, cameraHardwareId, micHardwareId, speakerHardwareId);
                 }
                 else
                 {
