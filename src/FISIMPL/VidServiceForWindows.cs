@@ -395,12 +395,7 @@ namespace FISIMPL
 				}
 				if (imageBytes == null)
 				{
-					Logger.WriteLineError(string.Format("AddImageToVID PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", new object[]
-					{
-						id,
-						transAlsarenImage.Index,
-						transAlsarenImage?.Length
-					}));
+					Logger.WriteLineError(string.Format("AddImageToVID PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", id, transAlsarenImage.Index, transAlsarenImage?.Length));
 					return -1;
 				}
 				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, imageBytes);
@@ -459,10 +454,7 @@ namespace FISIMPL
 		{
 			try
 			{
-				string id = ((PipeServer)sender).PipeName.Split(new char[]
-				{
-					'_'
-				})[1];
+				string id = ((PipeServer)sender).PipeName.Split('_')[1];
 				if (!this._pipeServerReceiveCache.ContainsKey(id))
 				{
 					Logger.WriteLineError("OnDataReceived PipeServerReceiveCache Doesn't contain Id:" + id + ",");
@@ -496,12 +488,7 @@ namespace FISIMPL
 				}
 				if (imageBytes == null)
 				{
-					Logger.WriteLineError(string.Format("AddImageToVCE PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", new object[]
-					{
-						id,
-						transAlsarenImage.Index,
-						transAlsarenImage?.Length
-					}));
+					Logger.WriteLineError(string.Format("AddImageToVCE PipeServerReceiveCache Get Image Failed,Id:{0},Index:{1},Length:{2}", id, transAlsarenImage.Index, transAlsarenImage?.Length));
 					return -1;
 				}
 				AlsarenImage alsarenImage = FISConverter.ConvertTransAlsarenImageToAlsarenImage(transAlsarenImage, imageBytes);
@@ -549,7 +536,7 @@ namespace FISIMPL
 			try
 			{
 				AlsarenImage alsarenImage = null;
-				if (id.StartsWith(VidServiceForWindows._stringAlsarenImageData))
+				if (id.StartsWith(_stringAlsarenImageData))
 				{
 					AlsarenImageData alsarenImageData;
 					if (!this._alsarenImageDataList.TryGetValue(id, out alsarenImageData))
@@ -559,7 +546,7 @@ namespace FISIMPL
 					}
 					alsarenImage = alsarenImageData.GetImage(index);
 				}
-				else if (id.StartsWith(VidServiceForWindows._stringAlsarenCameraExtendedData))
+				else if (id.StartsWith(_stringAlsarenCameraExtendedData))
 				{
 					AlsarenCameraExtendedData alsarenCameraExtendedData;
 					if (!this._alsarenCameraExtendedDataList.TryGetValue(id, out alsarenCameraExtendedData))
@@ -591,7 +578,7 @@ namespace FISIMPL
 				if (!isRunningJsonRpcMode)
 				{
 					AlsarenImage alsarenImage = null;
-					if (id.StartsWith(VidServiceForWindows._stringAlsarenImageData))
+					if (id.StartsWith(_stringAlsarenImageData))
 					{
 						AlsarenImageData alsarenImageData;
 						if (!this._alsarenImageDataList.TryGetValue(id, out alsarenImageData))
@@ -601,7 +588,7 @@ namespace FISIMPL
 						}
 						alsarenImage = alsarenImageData.GetImage(index);
 					}
-					else if (id.StartsWith(VidServiceForWindows._stringAlsarenCameraExtendedData))
+					else if (id.StartsWith(_stringAlsarenCameraExtendedData))
 					{
 						AlsarenCameraExtendedData alsarenCameraExtendedData;
 						if (!this._alsarenCameraExtendedDataList.TryGetValue(id, out alsarenCameraExtendedData))
